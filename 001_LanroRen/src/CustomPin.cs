@@ -1,0 +1,10 @@
+using Xamarin.Forms.Maps;
+
+namespace LanroRen.Views.Maps
+{
+    public class CustomPin
+    {
+        public Pin Pin { get; set; }
+        public string ID { get; set; }
+    }
+}

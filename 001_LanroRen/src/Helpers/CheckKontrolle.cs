@@ -1,0 +1,9 @@
+using LanroRen.Models;
+
+namespace LanroRen.Helpers
+{
+	public class CheckKontrolle
+	{
+		public static KontrolleModel Kontrolle { get; set; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace LanroRen.Helpers
+{
+    class DateiHelfer
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using LanroRen.Models;
+using LanroRen.Shared.Models;
+using LanroRen.ViewModels;
+using Xamarin.Forms;
+
+namespace LanroRen.Views.Kontrolle
+{
+    public partial class KontrolleView
+    {
+        private KontrolleModel _kontrolle;
+
+        public KontrolleView(KontrolleModel kontrolle)
+        {
+            InitializeComponent();
+
+            _kontrolle = kontrolle;
+            BindingContext = new KontrolleViewModel(kontrolle);
+        }
+
+        void ListView_OnItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            var viewCell = (ListView)sender;
+            var rubrik = e.Item as RubrikViewModel;
+
+	        ContentPage detailView = null;
+
+            if (Device.Idiom == TargetIdiom.Phone)
+            {
+	            detailView = new KontrolleDetailViewPhone(rubrik);
+            }
+            else
+            {
+	            detailView = new KontrolleDetailView(rubrik);
+            }
+
+	        if ("UWP" == Device.RuntimePlatform)
+	        {
+				Application.Current.MainPage.Navigation.PushAsync(detailView);
+			} else
+	        {
+				Application.Current.MainPage.Navigation.PushAsync(detailView);
+			}
+        }
+
+
+        void ListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+        }
+
+        public void SaveEvent(object sender, EventArgs e)
+        {
+            (BindingContext as ISaveableViewModel).SaveEvent(sender, e);
+        }
+    }
+}

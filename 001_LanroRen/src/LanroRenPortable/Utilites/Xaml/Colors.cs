@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace LanroRen.Utilites.Xaml
+{
+    public static class Colors
+    {
+        public static Color AppHeaderBackground = Color.FromHex("#eeeeee");
+    }
+}

@@ -1,0 +1,9 @@
+namespace LanroRen.PasswordManager
+{
+    public class PasswordManager
+    {
+        public PasswordManager()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LanroRen.Helpers.Providers
+{
+    public class UserCollectionResultModel
+    {
+        public int TotalRecords { get; set; }
+    }
+}

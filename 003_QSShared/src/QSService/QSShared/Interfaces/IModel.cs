@@ -1,0 +1,7 @@
+namespace QSShared.Interfaces
+{
+    public interface IModel
+    {
+        int ID { get; set; }
+    }
+}

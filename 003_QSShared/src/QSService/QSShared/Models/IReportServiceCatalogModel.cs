@@ -1,0 +1,9 @@
+using QSShared.Interfaces;
+
+namespace QSShared.Models
+{
+    public interface IReportServiceCatalogModel : IModel
+    {
+        int ID { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using QSShared.Interfaces;
+
+namespace QSShared.Models
+{
+    public interface IVerrechnungsPositionModel : IModel
+    {
+        int? AuftraggeberID { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QSShared.Models.IosIntegration
+{
+    public interface IKontrolleKriteriumNoteFileDTO
+    {
+        string File { get; set; }
+    }
+}

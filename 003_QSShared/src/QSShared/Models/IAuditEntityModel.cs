@@ -1,0 +1,8 @@
+namespace QSShared.Models
+{
+    public interface IAuditEntityModel
+    {
+        string TableName { get; set; }
+        string EntityName { get; set; }
+    }
+}

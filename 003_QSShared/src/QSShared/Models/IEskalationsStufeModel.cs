@@ -1,0 +1,11 @@
+using QSShared.Interfaces;
+
+namespace QSShared.Models
+{
+    public interface IEskalationsStufeModel : IModel
+    {
+        int ID { get; set; }
+        string Bezeichnung { get; set; }
+        int Farbe { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace QSShared.Models
+{
+    public interface IMastedCatalogBaustellenArtModel
+    {
+        int MasterCatalogId { get; set; }
+        int BaustellenartID { get; set; }
+        string Bezeichnung { get; set; }
+        string KurzName { get; set; }
+        string Culture { get; set; }
+    }
+}

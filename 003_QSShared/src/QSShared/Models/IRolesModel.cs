@@ -1,0 +1,8 @@
+namespace QSShared.Models
+{
+    public interface IRolesModel
+    {
+        int RoleId { get; set; }
+        string RoleName { get; set; }
+    }
+}

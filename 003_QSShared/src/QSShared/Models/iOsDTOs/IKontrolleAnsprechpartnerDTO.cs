@@ -1,0 +1,7 @@
+namespace QSShared.Models.iOsDTOs
+{
+    public interface IKontrolleAnsprechpartnerDTO
+    {
+        int AnsprechpartnerID { get; set; }
+    }
+}
