@@ -5,7 +5,6 @@ using PCLCrypto;
 using LanroRen.RestServiceConsumer;
 using LanroRen.Utilites.Extensions;
 using LanroRen.Utilites.Translation;
-using QSShared.Log;
 using QSShared.Models;
 using Xamarin.Forms;
 
@@ -65,7 +64,7 @@ namespace LanroRen.Helpers
                             TranslationModule.GetInstance().Translate("LanroRen.ThankYou", "Danke schön!"));
                     }
 
-                    return !result.Update && result.Compatibility;
+                    return result.Compatibility;
                 }
 
                 return false;

@@ -1,6 +1,6 @@
 using Plugin.Settings.Abstractions;
 
-namespace LanroRen.Helpers
+namespace LanroRen.Views.Settings
 {
     /// <summary>
     /// This is the Settings static class that can be used in your Core solution or in any
@@ -14,6 +14,42 @@ namespace LanroRen.Helpers
         private static readonly string SettingsDefault = string.Empty;
 
         private static ISettings AppSettings => Plugin.Settings.CrossSettings.Current;
+
+        public static int DefaultLanguageID
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault<int>(nameof(DefaultLanguageID), 1);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue<int>(nameof(DefaultLanguageID), value);
+            }
+        }
+
+        public static uint DeleteInspectionsInterval
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault<uint>(nameof(DeleteInspectionsInterval), 30);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue<uint>(nameof(DeleteInspectionsInterval), value);
+            }
+        }
+
+        public static bool RunFirstTimeInitializazion
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault<bool>(nameof(RunFirstTimeInitializazion), false);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue<bool>(nameof(RunFirstTimeInitializazion), value);
+            }
+        }
 
         public static string GeneralSettings
         {

@@ -284,11 +284,12 @@ namespace LanroRen.Utilites
                     updateTransferStateInUI(kontrolle, currentPercentage, "IN_TRANSFER");
 
                     //Transfer Kriterumsbilder
+                    kontrolle.AnzahlMaengel = 0;
                     foreach (var rubrik in kDTO.Rubriken)
                     {
                         foreach (var kriterium in rubrik.Kriterien)
                         {
-                            if (kriterium.Maengel != null && kriterium.Maengel != -1){
+                            if (kriterium.Maengel == -1 && kriterium.Pruefbar == -1){
                                     kontrolle.AnzahlMaengel += 1;
                             }
                             foreach (var file in kriterium.Files)
@@ -1127,6 +1128,21 @@ namespace LanroRen.Utilites
                 }
             }
             catch (Exception ex) { throw ex; }
+            return true;
+        }
+
+        /// <summary>
+        /// Ohne Netzwerkverbindung arbeitet die App offline: keine Aktualisierung, der Benutzer wird informiert.
+        /// </summary>
+        public static bool CheckForOfflineMode()
+        {
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                return false;
+            }
+            Application.Current?.MainPage?.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.ConnectionError", "Netzwerk nicht verbunden."),
+                TranslationModule.GetInstance().Translate("LanroRen.ConnectionErrorDescription", "Bitte stellen sie sicher das eine aktive Internetverbindung besteht und versuchen sie es dann erneut."),
+                TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));
             return true;
         }
 

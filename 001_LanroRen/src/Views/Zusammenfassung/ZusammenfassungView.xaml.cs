@@ -1,11 +1,7 @@
-using LanroRen.Models.DAL;
 using LanroRen.Models.DTOs;
-using LanroRen.Utilites.CustomRenderer;
-using LanroRen.Utilites.Services;
 using LanroRen.Utilites.Translation;
 using LanroRen.Utilites.Xaml;
 using LanroRen.ViewModels;
-using LanroRen.ViewModels.BaustellenkontrolleDetails;
 using LanroRen.Views.BaustellenkontrolleDetails;
 using LanroRen.Views.CustomRenders;
 using SignaturePad.Forms;
@@ -13,15 +9,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
-using LanroRen.Models.Entities;
-using LanroRen.Resources;
-using LanroRen.Utilites.Services.MediaPickerActivity;
-using LanroRen.Utilites.Services.Popup;
 using SQLite;
 using LanroRen.Models;
-using LanroRen.Views.MailView;
 using Plugin.Media;
-using LanroRen.Logging;
 
 namespace LanroRen.Views.Zusammenfassung
 {

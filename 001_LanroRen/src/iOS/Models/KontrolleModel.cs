@@ -11,14 +11,6 @@ namespace LanroRen.Models
 {
     using QSShared.Models;
 
-    public enum KontrolleModelLifeCycle
-    {
-        New,
-        Transferred_Server, 
-        Transferred_Local,
-        Other
-    }
-
     public class KontrolleModel : BaseModel, IKontrolleModel
     {
         private DateTime _kontrolleDatum;

@@ -10,7 +10,7 @@ namespace LanroRen.Models
 
     using QSShared.Interfaces;
 
-    public class LanguageModel: ILanguageModel
+    public class LanguageModel: ILanguageModel, IModel
     {
         [PrimaryKey, AutoIncrement]
         public int ID { get; set; }

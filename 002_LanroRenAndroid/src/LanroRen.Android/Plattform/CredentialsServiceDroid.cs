@@ -6,6 +6,7 @@ using LanroRen.Models;
 using System.Linq;
 using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LanroRen.Droid.CredentialsService))]
 namespace LanroRen.Droid
 {
     class CredentialsService : ICredentialsService

@@ -8,7 +8,6 @@ using Android.Text;
 using Java.IO;
 using Newtonsoft.Json;
 using LanroRen.Models;
-using LanroRen.Utilites.EmailService.Implementations;
 using LanroRen.Utilites.EmailService.Interfaces;
 using LanroRen.Helpers;
 using File = Java.IO.File;

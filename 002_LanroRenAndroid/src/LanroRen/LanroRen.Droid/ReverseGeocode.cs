@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(LanroRen.Droid.ReverseGeocode))]
 namespace LanroRen.Droid
 {
     public class ReverseGeocode : IReverseGeocode

@@ -1,6 +1,7 @@
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 using LanroRen.Models;
-using LanroRen.Shared.Models;
 using LanroRen.ViewModels;
 using Xamarin.Forms;
 
@@ -43,6 +44,29 @@ namespace LanroRen.Views.Kontrolle
 			}
         }
 
+
+        /// <summary>
+        ///     Erstellt die Detailansicht der Rubrik, zu der das Kriterium gehört.
+        /// </summary>
+        public Task<Page> CreateView(KontrolleKriteriumModel kriterium)
+        {
+            var viewModel = (KontrolleViewModel)BindingContext;
+            var result = new TaskCompletionSource<Page>();
+            KontrolleViewModel.LoadingFinishedDelegate fertig = () =>
+            {
+                var rubrik = viewModel.GruppeList.SelectMany(g => g).First(r => r.KonrolleRubrikModel.ID == kriterium.KontrolleRubrikID);
+                result.TrySetResult(Device.Idiom == TargetIdiom.Phone ? new KontrolleDetailViewPhone(rubrik) : (Page)new KontrolleDetailView(rubrik));
+            };
+            if (viewModel.GruppeList != null)
+            {
+                fertig();
+            }
+            else
+            {
+                viewModel.OnLoadingFinished += fertig;
+            }
+            return result.Task;
+        }
 
         void ListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {

@@ -29,14 +29,14 @@ namespace LanroRen.Views.LocalBackup
 
         public ObservableCollection<LocalBackupModel> Items { get; set; }
 
-        private void Handle_ItemTapped(object sender, SelectedItemChangedEventArgs e)
+        private void Handle_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (Items.Any(x => x.IstAusgewaehlt))
                 backupAuswahlSendenToolbarItem.Text = TranslationModule.GetInstance().Translate("LanroRen.ButtonSendSelected", "Auswahl senden");
             else
                 backupAuswahlSendenToolbarItem.Text = TranslationModule.GetInstance().Translate("LanroRen.ButtonSendAll", "Alle senden");
 
-            if (e.SelectedItem == null)
+            if (e.Item == null)
                 return; //don't do anything if we just de-selected the row
             ((ListView) sender).SelectedItem = null; //de-select the row
         }

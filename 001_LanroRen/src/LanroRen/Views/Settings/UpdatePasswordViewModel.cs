@@ -6,15 +6,11 @@ using Xamarin.Forms.Xaml;
 
 
 using QSShared;
-using LanroRen.Exceptions;
-using QSSupportClassLibrary;
 
 
 using LanroRen.Utilites.Translation;
 
-using LanroRen.IOManager;
 using LanroRen.PasswordManager;
-using LanroRen.LoginManager;
 using LanroRen.ViewModels;
 using LanroRen.Utilites;
 
@@ -35,7 +31,7 @@ namespace LanroRen.Views.Settings
             get => userInputPw;
             set
             {
-                SetzeEigenschaft(ref userInputPw, value, TranslationModule.GetInstance().Translate("LanroRen.Password", "Password"));
+                SetzeEigenschaft(ref userInputPw, value, nameof(Password));
                 OnPropertyChanged("IsAuthInformationValid"); ;
             }
         }

@@ -5,15 +5,12 @@ using LanroRen.Data;
 using LanroRen.Models;
 using LanroRen.Utilites;
 using LanroRen.Utilites.Helper;
-using LanroRen.Utilites.Import;
 using LanroRen.Utilites.Translation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LanroRen.Views.Annotation;
 using LanroRen.Views.Baustellenkontrolle;
 using LanroRen.Views.CustomRenders;
 using LanroRen.Views.Popups;
-using LanroRen.Views.MasterDetail;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 
@@ -41,10 +38,10 @@ namespace LanroRen.Views.Zusammenfassung
 
             if (Device.OS != TargetPlatform.Windows)
             {
-                tabNotizen.Remove(this.FindByName<ViewCell>("notizenLabel"));
-                tabPositiveAspekte.Remove(this.FindByName<ViewCell>("positiveAspekteLabel"));
-                tabAnmerkungenAV.Remove(this.FindByName<ViewCell>("anmerkungAVLabel"));
-                tabUnterschriften.Remove(this.FindByName<ViewCell>("unterschriftenLabel"));
+                tabNotizen.Remove(notizenLabel);
+                tabPositiveAspekte.Remove(positiveAspekteLabel);
+                tabAnmerkungenAV.Remove(anmerkungAVLabel);
+                tabUnterschriften.Remove(unterschriftenLabel);
             }
 
             if (Device.OS == TargetPlatform.Windows)
@@ -173,7 +170,7 @@ namespace LanroRen.Views.Zusammenfassung
 
             KontrolleKriteriumModel model = new Datenbank<KontrolleKriteriumModel>().Laden(CKid);
 
-            await Navigator.GetInstance().NavigateAsync(await new BaustellenkontrolleView((model as KontrolleKriteriumModel).KontrolleID).CreateView(model));
+            await Navigator.GetInstance().NavigateAsync(await new Kontrolle.KontrolleView(((ZusammenfassungViewModel)BindingContext).Baustellenkontrolle).CreateView(model));
         }
 
         /// <param name="ea">Eingabeparamter von Text change ,zum validieren von input wird properti Text verwendet.</param>
@@ -196,14 +193,14 @@ namespace LanroRen.Views.Zusammenfassung
                 }
                 else
                 {
-                    model.Notiz = "";
+                    model.Note = "";
                 }
 
             }
 
             if (string.Compare(redefinetx, ea.NewTextValue) != 0)
             {
-                model.Notiz = redefinetx;
+                model.Note = redefinetx;
             }
 
             await new Datenbank<KontrolleKriteriumModel>().UpdateAsync(model);
@@ -212,7 +209,7 @@ namespace LanroRen.Views.Zusammenfassung
         //Wird von MessageCenter aufgerufen. Methode putzt msgcenter und callpopup wird aufgerufen.
         public async void TranferConfirmPopUpAsync()
         {
-			await Navigation.PopPopupAsync();
+			if (PopupNavigation.PopupStack.Count > 0) await Navigation.PopPopupAsync();
             var k = ((ZusammenfassungViewModel)BindingContext).Baustellenkontrolle;
             MessagingCenter.Unsubscribe<ZusammenfassungViewModel>(this, "TranferConfirmPopUp");
             if (k?.Status != null && k.Status == "IN_TRANSFER" && transferKontrolleToolbarItem != null)

@@ -9,9 +9,9 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using SQLite;
-using LanroRen.Helpers.Native_Language_Support;
 using QSShared;
 using SQLiteNetExtensions.Extensions;
 
@@ -115,6 +115,7 @@ namespace LanroRen.Data
             new Datenbank<AuftraggeberModulesModel>().CreateTable();
 
             new Datenbank<LocalBackupModel>().CreateTable();
+            new Datenbank<Location>().CreateTable();
         }
 
         internal static string BackupAnlegen()
@@ -359,6 +360,14 @@ namespace LanroRen.Data
                 _verbindung.UpdateWithChildren(update);
             else
                 _verbindung.Update(update);
+        }
+
+        /// <summary>
+        /// Aktualisiert die gespeicherte Entität im Hintergrund.
+        /// </summary>
+        public Task UpdateAsync(T update, bool mitKind = false)
+        {
+            return Task.Run(() => Update(update, mitKind));
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using LanroRen.Data.Interfaces;
 using LanroRen.Models;
 using LanroRen.Utilites.Extensions;
 using LanroRen.ViewModels;
-using QSNetShared;
 using Xamarin.Forms;
 using System.Runtime.CompilerServices;
 using LanroRen.Utilites.Translation;

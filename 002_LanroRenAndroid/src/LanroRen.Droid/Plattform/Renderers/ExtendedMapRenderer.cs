@@ -1,5 +1,6 @@
 using Android.Content;
 using LanroRen.Data;
+using LanroRen.Droid;
 using LanroRen.Models;
 using LanroRen.Utilites;
 using LanroRen.Utilites.ReverseGeocode;

@@ -8,8 +8,6 @@ using LanroRen.ViewModels;
 using LanroRen.Utilites;
 using LanroRen.Utilites.Translation;
 using System.Collections.Generic;
-using LanroRen.Services;
-using LanroRen.UI;
 using Xamarin.Forms;
 
 namespace LanroRen.Views.Kontrolle
@@ -249,6 +247,7 @@ namespace LanroRen.Views.Kontrolle
 
 
             kk.Changed += KriteriumViewlModelOnChanged;
+            kk.Note.Changed += NoteOnChanged;
             return kk;
         }
 

@@ -14,9 +14,7 @@ using LanroRen.Data;
 using LanroRen.Views.Login;
 using LanroRen.Views.Baustellenkontrolle;
 using LanroRen.RestServiceConsumer;
-using LanroRen.Exceptions;
 using LanroRen.Helpers;
-using QSShared.QSDataService;
 using LanroRen.Utilites;
 using LanroRen.Utilites.Translation;
 
@@ -102,7 +100,7 @@ namespace LanroRen.Views.Settings
 			}
 			set
 			{
-				SetzeEigenschaft (ref canChangeUser, value, Translation.TranslationModule.GetInstance().Translate("LanroRen.CanChangeUser", "CanChangeUser"));
+				SetzeEigenschaft (ref canChangeUser, value, TranslationModule.GetInstance().Translate("LanroRen.CanChangeUser", "CanChangeUser"));
 			}
 		}
         public SettingsViewModel()
@@ -329,7 +327,7 @@ namespace LanroRen.Views.Settings
                     if (lang.Value != Settings.DefaultLanguageID)
                     {
                         Settings.DefaultLanguageID = lang.Value;
-                        Translation.TranslationModule.ResetTranslationModule();
+                        TranslationModule.ResetTranslationModule();
 						service.Token = null;
 
 						await Application.Current.MainPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Info", "Info"), TranslationModule.GetInstance().Translate("LanroRen.InfoLangChange", "Bitte führen Sie eine Aktualisierung der Anwendung durch, um den Sprachwechsel abzuschließen."), TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));

@@ -74,11 +74,11 @@ namespace LanroRen.Views.Zusammenfassung
                 var answer = await this.DisplayActionSheet(TranslationModule.GetInstance().Translate("LanroRen.ÜbertragenKontrolle", "Transfer kontrolle?"),
                                                             TranslationModule.GetInstance().Translate("LanroRen.No", "Nein"),
                                                             TranslationModule.GetInstance().Translate("LanroRen.Yes", "Ja"));
-                this.tranferConfirmCallBack(answer);
+                this.TransferActionSheetCallBack(answer);
             }
         }
 
-        private async void tranferConfirmCallBack(string answer)
+        internal async void TransferActionSheetCallBack(string answer)
         {
             var viewModel = (ZusammenfassungViewModel)BindingContext;
 
@@ -134,6 +134,7 @@ namespace LanroRen.Views.Zusammenfassung
             {
                 this.waitIcon.IsVisible = false;
                 this.waitIcon.IsRunning = false;
+                this.transferKontrolleToolbarItem.IsEnabled = true;
                 NavigationPage.SetHasNavigationBar(this, true);
             }
         }

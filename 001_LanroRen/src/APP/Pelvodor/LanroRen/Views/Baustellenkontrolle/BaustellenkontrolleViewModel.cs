@@ -1,7 +1,6 @@
 using LanroRen.Data;
 using LanroRen.Models;
 using LanroRen.PasswordManager;
-using LanroRen.Properties;
 using LanroRen.RestServiceConsumer;
 using LanroRen.Utilites;
 using LanroRen.Utilites.Extensions;
@@ -261,7 +260,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                         List<Gruppierung<KontrolleModel>> groups = instance.Baustellenkontrollen.Where(x => x.Any(b => b.ID == kontrolle.ID)).ToList();
                         foreach (var group in groups)
                         {
-                            foreach (var item in group)
+                            foreach (var item in group.Where(b => b.ID == kontrolle.ID))
                             {
                                 item.Uebertragungsstatus = string.Format("⚠️ {0} %", Math.Round(dbKontrolle.TransferStateInPersent, 0));
                                 instance.Reload(kontrolle);
@@ -274,7 +273,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                         List<Gruppierung<KontrolleModel>> groups = instance.Baustellenkontrollen.Where(x => x.Any(b => b.ID == kontrolle.ID)).ToList();
                         foreach (var group in groups)
                         {
-                            foreach (var item in group)
+                            foreach (var item in group.Where(b => b.ID == kontrolle.ID))
                             {
                                 if (prevPersent != dbKontrolle.TransferStateInPersent)
                                 {
@@ -300,7 +299,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                 var groups = Baustellenkontrollen.Where(x => x.Any(b => b.ID == e.KontrolleID)).ToList();
                 foreach (var group in groups)
                 {
-                    foreach (var item in group)
+                    foreach (var item in group.Where(b => b.ID == e.KontrolleID))
                     {
                         if (e.TransferState == "IN_TRANSFER")
                         {
@@ -313,7 +312,7 @@ namespace LanroRen.Views.Baustellenkontrolle
 
                         await Task.Run(() =>
                         {
-                            dbKontrolle.Query(string.Format("UPDATE KontrolleModel SET Uebertragungsstatus='{0}'WHERE ID={1}", e.TransferStateInPersent, e.KontrolleID));
+                            dbKontrolle.Query("UPDATE KontrolleModel SET Uebertragungsstatus=?, TransferStateInPersent=? WHERE ID=?", item.Uebertragungsstatus, e.TransferStateInPersent, e.KontrolleID);
                         });
 
                         Reload(e.Kontrolle);
@@ -656,7 +655,10 @@ namespace LanroRen.Views.Baustellenkontrolle
             Processing = true;
             await Task.Delay(10);
             if (await Compatibility.CheckWithService() == false)
+            {
+                Processing = false;
                 return;
+            }
 
             try
             {
@@ -664,6 +666,12 @@ namespace LanroRen.Views.Baustellenkontrolle
                 {
                     if (await KontrolleTransferHelper.CheckConnectivity())
                     {
+                        if (!await KontrolleTransferHelper.CheckLoginState(service, ipsc))
+                        {
+                            Processing = false;
+                            await Application.Current.MainPage.Navigation.PushAsync(new UpdatePasswordPage(true));
+                            return;
+                        }
                         Initialization.Instance.ClearUserData(false);
                         this.Reload(null);
                         await Task.Delay(1);

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using LanroRen.ViewModels;
-using QSShared.Service;
 using LanroRen.Utilites.Translation;
 using Xamarin.Forms.Internals;
 using System.Threading.Tasks;
@@ -66,7 +65,7 @@ namespace LanroRen.Views.Settings {
                 return userInputPwOld;
             }
             set {
-                SetzeEigenschaft (ref userInputPwOld, value, TranslationModule.GetInstance ().Translate ("LanroRen.PwOld", "Passwort alt"));
+                SetzeEigenschaft (ref userInputPwOld, value, nameof (PwOld));
                 OnPropertyChanged ("IsAuthInformationValid");
             }
         }
@@ -76,7 +75,7 @@ namespace LanroRen.Views.Settings {
                 return userInputPwNew1;
             }
             set {
-                SetzeEigenschaft (ref userInputPwNew1, value, TranslationModule.GetInstance ().Translate ("LanroRen.PwNew1", "Passwort neu"));
+                SetzeEigenschaft (ref userInputPwNew1, value, nameof (PwNew1));
                 OnPropertyChanged ("IsAuthInformationValid");
             }
         }
@@ -86,7 +85,7 @@ namespace LanroRen.Views.Settings {
                 return userInputPwNew2;
             }
             set {
-                SetzeEigenschaft (ref userInputPwNew2, value, TranslationModule.GetInstance ().Translate ("LanroRen.PwNew2", "Passwort neu"));
+                SetzeEigenschaft (ref userInputPwNew2, value, nameof (PwNew2));
                 OnPropertyChanged ("IsAuthInformationValid");
             }
         }

@@ -14,7 +14,6 @@ using LanroRen.Utilites.Translation;
 using LanroRen.ViewModels;
 using LanroRen.Views.Maps;
 using LanroRen.Views.Zusammenfassung;
-using QSShared.Enums;
 
 namespace LanroRen.Views.BaustellenkontrolleDetails
 {
@@ -80,7 +79,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
             }
         }
 
-        public void SetAddress(ReverseGeocode.Addresse a)
+        public void SetAddress(Utilites.ReverseGeocode.Addresse a)
         {
            
             OrtAuswahl = a.Ort;
@@ -129,12 +128,28 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
                     }
                 }
 
-                BaustellenartAuswahlItem = new BaustellenArtModel();
-                FirmaAuswahlItem = new FirmaModel();
-                AnsprechpartnerAuftraggeberAuswahlItems = new List<AnsprechpartnerModel>();
-                AnsprechpartnerAuftraggeberAuswahlItem = string.Empty;
-                KontrollartenAuswahlItem = new KontrollArtModel();
-                VerrechnungspositionAuswahlItem = new VerrechnungsPositionModel();
+                // nur leeren, was die Vorauswahl (einziger Eintrag einer Liste) nicht schon gesetzt hat
+                if (BaustellenartAuswahlItem == null)
+                {
+                    BaustellenartAuswahlItem = new BaustellenArtModel();
+                }
+                if (FirmaAuswahlItem == null)
+                {
+                    FirmaAuswahlItem = new FirmaModel();
+                }
+                if (AnsprechpartnerAuftraggeberAuswahlItems == null)
+                {
+                    AnsprechpartnerAuftraggeberAuswahlItems = new List<AnsprechpartnerModel>();
+                    AnsprechpartnerAuftraggeberAuswahlItem = string.Empty;
+                }
+                if (KontrollartenAuswahlItem == null)
+                {
+                    KontrollartenAuswahlItem = new KontrollArtModel();
+                }
+                if (VerrechnungspositionAuswahlItem == null)
+                {
+                    VerrechnungspositionAuswahlItem = new VerrechnungsPositionModel();
+                }
             }
             else
             {
@@ -328,6 +343,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
                 var query = "SELECT * FROM AuftraggeberModel where ID=?";
                 kontrolle.Auftraggeber =
                     dbAuftraggeber.Query<AuftraggeberModel>(query, kontrolle.AuftraggeberID).FirstOrDefault();
+                AuftraggeberAuswahlItem = kontrolle.Auftraggeber ?? new AuftraggeberModel();
             }
             else
             {
@@ -341,6 +357,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
             else if (kontrolle.BaustellenArtID != 0)
             {
                 kontrolle.BaustellenArt = new Datenbank<BaustellenArtModel>().Laden(kontrolle.BaustellenArtID,false);
+                BaustellenartAuswahlItem = kontrolle.BaustellenArt ?? new BaustellenArtModel();
             }
             else
             {
@@ -354,6 +371,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
             else if (kontrolle.FirmaID != 0)
             {
                 kontrolle.Firma = new Datenbank<FirmaModel>().Laden(kontrolle.FirmaID, false);
+                FirmaAuswahlItem = kontrolle.Firma ?? new FirmaModel();
 
             }
             else
@@ -525,7 +543,6 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
             get { return _kontrolle; }
             set
             {
-                _kontrolle = value;
                 SetzeEigenschaft(ref _kontrolle, value);
             }
         }
@@ -545,7 +562,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
 
         private void HandleAuftraggeberAuswahlItemChanged(IModelAuswahl value)
         {
-            if (!string.IsNullOrWhiteSpace(value.Bezeichnung) && value!=auftraggeberAuswahlItem) {
+            if (!string.IsNullOrWhiteSpace(value?.Bezeichnung) && value!=auftraggeberAuswahlItem) {
                     BaustellenartListe = LadeBaustellenArtListe(value);
                     VerrechnungspositionListe = LadeVerrechnungspositionListe(value);
                     KontrollartListe = LadeKontrollArtListe(value);
@@ -553,7 +570,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
 
                 if (!IsLoading) { ResetInputs<AuftraggeberModel>(); }
                 }
-                Kontrolle.AuftraggeberID = value.ID;
+                Kontrolle.AuftraggeberID = value?.ID ?? 0;
                 Kontrolle.Auftraggeber = value as AuftraggeberModel;
                 SetClientFieldLabels(Kontrolle);
                 if (auftraggeberAuswahlItem!=null && value!=auftraggeberAuswahlItem && value.ID!=0) {
@@ -666,14 +683,14 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
 
         private void HandleFirmaAuswahlItemChanged(IModelAuswahl value)
         {
-            if (!string.IsNullOrWhiteSpace(value.Bezeichnung) && value != firmaAuswahlItem && value.ID != 0)
+            if (!string.IsNullOrWhiteSpace(value?.Bezeichnung) && value != firmaAuswahlItem && value.ID != 0)
             {
                 IstFirmaAusgewaehlt = true;
                 CanOpenDetails = true;
 
                 if (!IsLoading) { ResetInputs<FirmaModel>(); }
             }
-            Kontrolle.FirmaID = value.ID;
+            Kontrolle.FirmaID = value?.ID ?? 0;
             if (value != null)
             {
                 Kontrolle.Firma = value as FirmaModel;
@@ -1064,7 +1081,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
 
             Task.Run(() =>
             {
-                KontrolleTransferHelper.LadeKontrollKriterien(Kontrolle, fillFields: true);
+                KontrolleTransferHelper.LadeKontrollKriterien(Kontrolle, forceDBReload: true);
             });
         }
 
@@ -1077,7 +1094,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
             {
                 Task.Run(() =>
                 {
-                    KontrolleTransferHelper.LadeKontrollKriterien(Kontrolle, fillFields: true);
+                    KontrolleTransferHelper.LadeKontrollKriterien(Kontrolle, forceDBReload: true);
                 });
             }
         }

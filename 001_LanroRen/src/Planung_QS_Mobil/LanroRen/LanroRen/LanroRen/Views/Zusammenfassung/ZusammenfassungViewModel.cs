@@ -95,6 +95,7 @@ namespace LanroRen.Views.Zusammenfassung
 			set {
 				kontrolleStatus = value;
 				OnPropertyChanged ("IstNichtUebertragen");
+				OnPropertyChanged ("Edit");
 			}
 		}
 
@@ -120,7 +121,7 @@ namespace LanroRen.Views.Zusammenfassung
 			get { return positiveAspekte; }
 			set {
 				if (value != null && value.Length > maxLengthPostiveAspekte) {
-					var errors = string.Format (TranslationModule.Trans("LanroRen.MaxLengthExceededTruncation", "{0} exceeds maximum allowed length of {1}."), TranslationModule.Trans("LanroRen.PositiveAspekte", "PositiveAspekte"), Convert.ToString (value.Length), Convert.ToString (maxLengthPostiveAspekte) );
+					var errors = string.Format (TranslationModule.Trans("LanroRen.MaxLengthExceededTruncation", "{0} exceeds maximum allowed length of {1}."), TranslationModule.Trans("LanroRen.PositiveAspekte", "PositiveAspekte"), Convert.ToString (maxLengthPostiveAspekte) );
 					Application.Current.MainPage.DisplayAlert (TranslationModule.Trans ("LanroRen.ValidationFailed", "Validation failed!"), string.Format (TranslationModule.Trans("LanroRen.InputInvalid", "Input invalid:\n\n{0}\n"), errors), "OK");
 					value = value.Substring (0, maxLengthPostiveAspekte);
 				}
@@ -132,7 +133,7 @@ namespace LanroRen.Views.Zusammenfassung
 			get { return notizen; }
 			set {
 				if (value != null && value.Length > maxLengthNotizen) {
-					var errors = string.Format (TranslationModule.Trans("LanroRen.MaxLengthExceededTruncation", "{0} exceeds maximum allowed length of {1}."), TranslationModule.Trans("LanroRen.Notizen", "Notiz"), Convert.ToString (value.Length), Convert.ToString (maxLengthNotizen) );
+					var errors = string.Format (TranslationModule.Trans("LanroRen.MaxLengthExceededTruncation", "{0} exceeds maximum allowed length of {1}."), TranslationModule.Trans("LanroRen.Notizen", "Notiz"), Convert.ToString (maxLengthNotizen) );
 					Application.Current.MainPage.DisplayAlert (TranslationModule.Trans ("LanroRen.ValidationFailed", "Validation failed!"), string.Format (TranslationModule.Trans("LanroRen.InputInvalid", "Input invalid:\n\n{0}\n"), errors), "OK");
 					value = value.Substring (0, maxLengthNotizen);
 				}
@@ -262,7 +263,7 @@ namespace LanroRen.Views.Zusammenfassung
 				if (kontrolle.Uebertragen) {
 					KontrolleStatus = "TRANSFERRED";
 				} else {
-					KontrolleStatus = "NEW";
+					KontrolleStatus = kontrolle.Status == "IN_TRANSFER" ? "IN_TRANSFER" : "NEW";
 				}
 
 				Baustellenkontrolle = kontrolle;
@@ -512,6 +513,50 @@ namespace LanroRen.Views.Zusammenfassung
 
 			new Datenbank<KontrolleModel>()
 				.HinzufügenOderErsetzen(Baustellenkontrolle, false);
+		}
+
+		public bool Edit {
+			get { return IstNichtUebertragen; }
+		}
+
+		bool isTransferFailed;
+
+		public bool IsTransferFailed {
+			get { return isTransferFailed; }
+			set { SetzeEigenschaft (ref isTransferFailed, value); }
+		}
+
+		bool isTransferInWork;
+
+		public bool IsTransferInWork {
+			get { return isTransferInWork; }
+			set { SetzeEigenschaft (ref isTransferInWork, value); }
+		}
+
+		Command transferEmailCommand;
+
+		// Der Kontrollbericht soll auch an den Auftraggeber gehen
+		public Command TransferEmailCommand {
+			get {
+				return transferEmailCommand ?? (transferEmailCommand = new Command (() => {
+					Baustellenkontrolle.VersendetDatum = DateTime.Now;
+					dbKontrolle.Update (Baustellenkontrolle, false);
+				}));
+			}
+		}
+
+		public void CleanUpMessageCenter ()
+		{
+			MessagingCenter.Unsubscribe<ZusammenfassungViewModel> (this, "TranferConfirmPopUp");
+			MessagingCenter.Unsubscribe<ZusammenfassungViewModel> (this, "CleanStart");
+		}
+
+		// Startet die Übertragung mit Plausibilitäts- und Versionsprüfung der Seite
+		public void CleanStart ()
+		{
+			CleanUpMessageCenter ();
+			var view = (Application.Current.MainPage as NavigationPage)?.CurrentPage as ZusammenfassungView;
+			view?.TransferActionSheetCallBack (TranslationModule.GetInstance().Translate("LanroRen.Yes", "Ja"));
 		}
 
         private bool IsClientLabelActive(string clientLabel)

@@ -1,6 +1,0 @@
-namespace LanroRen.Helpers
-{
-    class DateiHelfer
-    {
-    }
-}

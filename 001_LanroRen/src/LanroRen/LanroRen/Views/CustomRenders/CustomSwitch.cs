@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace LanroRen.Views.CustomRenders
+{
+    public class CustomSwitch : Switch
+    {
+    }
+}

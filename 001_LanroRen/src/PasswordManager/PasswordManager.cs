@@ -1,9 +1,0 @@
-namespace LanroRen.PasswordManager
-{
-    public class PasswordManager
-    {
-        public PasswordManager()
-        {
-        }
-    }
-}
