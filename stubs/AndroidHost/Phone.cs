@@ -41,9 +41,10 @@ namespace AndroidHost
             Environment.SetEnvironmentVariable("HOME", home);
 
             MainLoop.Install();
-            MainLoop.UnhandledException += ex => output.WriteLine("Error: " + ex.GetBaseException().Message);
+            MainLoop.UnhandledException += ShowError;
             Instrumentation.Reset();
-            Instrumentation.Shown += text => output.WriteLine(text);
+            Instrumentation.Shown += output.WriteLine;
+            MessagingCenter.ClearSubscribers();
 
             Activity = new MainActivity { Intent = new Android.Content.Intent(Android.Content.Intent.ActionMain) };
             MainLoop.Post(() => Instrumentation.CallActivityOnCreate(Activity, null));
@@ -58,7 +59,11 @@ namespace AndroidHost
                 MainLoop.Post(() => Instrumentation.CallActivityOnPause(Activity));
                 MainLoop.Pump(MaxPump);
             }
+            MainLoop.UnhandledException -= ShowError;
+            Instrumentation.Shown -= output.WriteLine;
         }
+
+        private void ShowError(Exception ex) => output.WriteLine("Error: " + ex.GetBaseException().Message);
 
         /// <summary>Runs one command, then lets the app work until it is idle. False for quit.</summary>
         public bool Do(string command)
@@ -336,11 +341,12 @@ namespace AndroidHost
             {
                 return items;
             }
-            var toolbar = page.ToolbarItems.Where(t => !string.IsNullOrEmpty(t.Text)).ToList();
+            var toolbar = page.ToolbarItems.ToList();
             if (toolbar.Count > 0)
             {
-                items.Add(new Item { Line = "Toolbar: " + Buttons(toolbar.Select(t => t.Text).ToArray()) });
-                items.AddRange(toolbar.Select(t => new Item { Thing = t, Texts = { t.Text } }));
+                var names = toolbar.Select(t => (string.IsNullOrEmpty(t.Text) ? t.Icon?.File : t.Text) + (string.IsNullOrEmpty(t.XName) ? "" : " #" + t.XName));
+                items.Add(new Item { Line = "Toolbar: " + Buttons(names.ToArray()) });
+                items.AddRange(toolbar.Select(t => new Item { Thing = t, Texts = { t.Text, t.Icon?.File } }));
             }
             var number = 0;
             Walk(page, 0, items, ref number);
@@ -551,8 +557,8 @@ namespace AndroidHost
             {
                 case FileImageSource file:
                     return file.File;
-                case StreamImageSource _:
-                    return "(picture)";
+                case StreamImageSource stream:
+                    return stream.Name;
                 default:
                     return source.GetType().Name;
             }

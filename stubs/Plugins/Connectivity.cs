@@ -64,6 +64,7 @@ namespace Plugin.Connectivity
     {
         private bool? letzterZustand;
         private ConnectivityChangedEventHandler connectivityChanged;
+        private ConnectivityTypeChangedEventHandler connectivityTypeChanged;
 
         private static IEnumerable<NetworkInterface> Aktive()
         {
@@ -133,27 +134,42 @@ namespace Plugin.Connectivity
         {
             add
             {
-                if (connectivityChanged == null)
-                {
-                    letzterZustand = IsConnected;
-                    NetworkChange.NetworkAddressChanged += NetzwerkGeaendert;
-                }
+                Beobachten();
                 connectivityChanged += value;
             }
             remove
             {
                 connectivityChanged -= value;
-                if (connectivityChanged == null)
-                    NetworkChange.NetworkAddressChanged -= NetzwerkGeaendert;
             }
         }
 
-        public event ConnectivityTypeChangedEventHandler ConnectivityTypeChanged;
+        public event ConnectivityTypeChangedEventHandler ConnectivityTypeChanged
+        {
+            add
+            {
+                Beobachten();
+                connectivityTypeChanged += value;
+            }
+            remove
+            {
+                connectivityTypeChanged -= value;
+            }
+        }
+
+        /// <summary>Listens to the machine's address changes once somebody subscribes.</summary>
+        private void Beobachten()
+        {
+            if (letzterZustand == null)
+            {
+                letzterZustand = IsConnected;
+                NetworkChange.NetworkAddressChanged += NetzwerkGeaendert;
+            }
+        }
 
         private void NetzwerkGeaendert(object sender, EventArgs e)
         {
             var verbunden = IsConnected;
-            ConnectivityTypeChanged?.Invoke(this, new ConnectivityTypeChangedEventArgs { IsConnected = verbunden, ConnectionTypes = ConnectionTypes });
+            connectivityTypeChanged?.Invoke(this, new ConnectivityTypeChangedEventArgs { IsConnected = verbunden, ConnectionTypes = ConnectionTypes });
             if (verbunden != letzterZustand)
             {
                 letzterZustand = verbunden;

@@ -17,17 +17,17 @@ namespace LanroRen.Tests
                 phone.Start(device);
                 var screen = phone.Screen();
 
-                Assert.Contains("LoginView", screen);
-                Assert.Contains("Entry#entryWebService", screen);
-                Assert.Contains("Entry#entryUser", screen);
-                Assert.Contains("Entry#entryPass", screen);
-                Assert.Contains("[Authentifizieren]", screen);
+                Assert.Contains("=== Page: Anmeldung (LoginView) ===", screen);
+                Assert.Contains("Entry#entryWebService [Server-URL]", screen);
+                Assert.Contains("Entry#entryUser [Benutzername]", screen);
+                Assert.Contains("Entry#entryPass [Passwort]", screen);
+                Assert.Contains("Button#AuthButton: [Anmelden] (disabled)", screen);
 
                 phone.Do("type entryUser max");
                 phone.Do("type entryPass geheim");
                 screen = phone.Screen();
-                Assert.Contains("\"max\"", screen);
-                Assert.Contains("\"******\"", screen);
+                Assert.Contains("Entry#entryUser [Benutzername]: \"max\"", screen);
+                Assert.Contains("Entry#entryPass [Passwort]: \"******\"", screen);
             }
             finally
             {

@@ -385,7 +385,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty StreamProperty = BindableProperty.Create(nameof(Stream), typeof(Func<CancellationToken, Task<Stream>>),
             typeof(StreamImageSource), null);
 
-        internal string Name { get; set; }
+        public string Name { get; set; }
 
         public virtual Func<CancellationToken, Task<Stream>> Stream
         {

@@ -22,10 +22,10 @@ public class XamlPartialClassTask : Task
     {
         foreach (var item in XamlFiles)
         {
-            var output = item.GetMetadata("GeneratedFile");
+            var output = item.GetMetadata("ClassFile");
             try
             {
-                var code = Generate(XDocument.Load(item.ItemSpec, LoadOptions.SetLineInfo));
+                var code = ClassCode(XDocument.Load(item.ItemSpec, LoadOptions.SetLineInfo));
                 Directory.CreateDirectory(Path.GetDirectoryName(output));
                 File.WriteAllText(output, code);
             }
@@ -37,7 +37,7 @@ public class XamlPartialClassTask : Task
         return !Log.HasLoggedErrors;
     }
 
-    static string Generate(XDocument doc)
+    static string ClassCode(XDocument doc)
     {
         var root = doc.Root;
         var cls = (string)root.Attribute(X + "Class");

@@ -120,7 +120,7 @@ namespace LanroRen.Tests.Data
         }
 
         [Fact]
-        public void AendernUndLoeschenMehrererIds()
+        public async System.Threading.Tasks.Task AendernUndLoeschenMehrererIds()
         {
             var kontrolle = NeueKontrolle(0);
             try
@@ -130,7 +130,7 @@ namespace LanroRen.Tests.Data
 
                 var kriterium = kontrolle.KontrollRubricken[0].KontrollKriterien[0];
                 kriterium.Note = "geändert";
-                new Datenbank<KontrolleKriteriumModel>().UpdateAsync(kriterium).Wait();
+                await new Datenbank<KontrolleKriteriumModel>().UpdateAsync(kriterium);
                 Assert.Equal("geändert", new Datenbank<KontrolleKriteriumModel>().QuerySingle(kriterium.ID).Note);
 
                 var ids = kontrolle.KontrollRubricken[1].KontrollKriterien.Select(k => (object)k.ID).ToList();
