@@ -33,7 +33,7 @@ namespace Xamarin.Auth
 
         private AccountStore(Context context)
         {
-            path = Path.Combine(context.FilesDir.AbsolutePath, FileName);
+            path = Path.Combine((context ?? Android.App.Application.Context).FilesDir.AbsolutePath, FileName);
             accounts = File.Exists(path)
                 ? JsonSerializer.Deserialize<Dictionary<string, Account>>(File.ReadAllText(path))
                 : new Dictionary<string, Account>();

@@ -20,7 +20,7 @@ namespace AndroidHost
     public sealed class Phone
     {
         public const string Help = "commands: tap <target> | type <target> <text> | toggle <target> | pick <target> <number or text> | slide <target> <value> | "
-            + "menu <item number> <action> | refresh | back | answer <button> | sign <target> | map tap <lat> <lon> | map zoom <lat> <lon> <radius km> | "
+            + "menu <item number> <action> | refresh | back | answer <button> | sign [<target>] | map tap <lat> <lon> | map zoom <lat> <lon> <radius km> | "
             + "map info <pin label> | wait <seconds> | quit   (a target is an x:Name, a visible text or a list item number; quote texts with spaces)";
 
         private static readonly TimeSpan MaxPump = TimeSpan.FromSeconds(30);
@@ -103,16 +103,16 @@ namespace AndroidHost
                     Tap(Find(Arg(words, 1)));
                     break;
                 case "type":
-                    TypeInto(Find(Arg(words, 1)), string.Join(" ", words.Skip(2)));
+                    TypeInto(Find(Arg(words, 1), t => t is Entry || t is Editor || t is SearchBar || t is EntryCell), string.Join(" ", words.Skip(2)));
                     break;
                 case "toggle":
-                    Toggle(Find(Arg(words, 1)));
+                    Toggle(Find(Arg(words, 1), t => t is Switch || t is SwitchCell));
                     break;
                 case "pick":
-                    Pick(Find(Arg(words, 1)) as Picker ?? throw new InvalidOperationException("not a picker"), string.Join(" ", words.Skip(2)));
+                    Pick(Find(Arg(words, 1), t => t is Picker) as Picker ?? throw new InvalidOperationException("not a picker"), string.Join(" ", words.Skip(2)));
                     break;
                 case "slide":
-                    (Find(Arg(words, 1)) as Slider ?? throw new InvalidOperationException("not a slider")).Value = Number(Arg(words, 2));
+                    (Find(Arg(words, 1), t => t is Slider) as Slider ?? throw new InvalidOperationException("not a slider")).Value = Number(Arg(words, 2));
                     break;
                 case "menu":
                     var cell = ListItem(Arg(words, 1));
@@ -134,7 +134,7 @@ namespace AndroidHost
                     }
                     break;
                 case "sign":
-                    var pad = Find(Arg(words, 1)) as SignaturePadView ?? throw new InvalidOperationException("not a signature pad");
+                    var pad = (words.Count > 1 ? Find(words[1], t => t is SignaturePadView) : Items().Select(i => i.Thing).OfType<SignaturePadView>().FirstOrDefault()) as SignaturePadView ?? throw new InvalidOperationException("not a signature pad");
                     pad.Draw(new[] { new Point(10, 40), new Point(40, 10), new Point(70, 45), new Point(110, 15), new Point(150, 40) });
                     break;
                 case "map":
@@ -497,8 +497,7 @@ namespace AndroidHost
                     item.Texts.Add(entryCell.Label);
                     item.Line = $"EntryCell{name}: {entryCell.Label}: \"{entryCell.Text}\"";
                     break;
-                case ViewCell viewCell:
-                    item.Texts.AddRange(CellTexts(viewCell));
+                case ViewCell _:
                     break;
                 default:
                     if (name.Length == 0)
@@ -570,7 +569,8 @@ namespace AndroidHost
 
         // ---- finding a target ----
 
-        private object Find(string target)
+        /// <summary>The element named or labelled so; when a kind of control is wanted and a label was found, the control in the label's cell, else the next one after it.</summary>
+        private object Find(string target, Func<object, bool> wanted = null)
         {
             var items = Items().Where(i => i.Thing != null).ToList();
             if (int.TryParse(target, out _))
@@ -579,8 +579,28 @@ namespace AndroidHost
             }
             var found = items.FirstOrDefault(i => (i.Thing as Element)?.XName == target)
                 ?? items.FirstOrDefault(i => i.Texts.Any(t => string.Equals(t?.Trim(), target, StringComparison.OrdinalIgnoreCase)))
-                ?? items.FirstOrDefault(i => i.Texts.Any(t => t != null && t.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0));
-            return found?.Thing ?? throw new InvalidOperationException("nothing called \"" + target + "\" on the screen");
+                ?? items.FirstOrDefault(i => i.Texts.Any(t => t != null && t.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0))
+                ?? throw new InvalidOperationException("nothing called \"" + target + "\" on the screen");
+            if (wanted == null || wanted(found.Thing))
+            {
+                return found.Thing;
+            }
+            var cell = CellOf(found.Thing);
+            var control = (cell == null ? null : items.FirstOrDefault(i => wanted(i.Thing) && CellOf(i.Thing) == cell))
+                ?? items.Skip(items.IndexOf(found) + 1).FirstOrDefault(i => wanted(i.Thing));
+            return control?.Thing ?? found.Thing;
+        }
+
+        private static Cell CellOf(object thing)
+        {
+            for (var e = thing as Element; e != null; e = e.Parent)
+            {
+                if (e is Cell cell)
+                {
+                    return cell;
+                }
+            }
+            return null;
         }
 
         private Cell ListItem(string number)

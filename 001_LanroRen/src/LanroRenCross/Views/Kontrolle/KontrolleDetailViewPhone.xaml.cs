@@ -29,7 +29,6 @@ namespace LanroRen.Views.Kontrolle
             Rubrik = rubrik;
             Rubrik.Processing = true;
             InitializeComponent();
-            BindingContext = Rubrik;
             InfoTappedCommand = new Command(o =>
             {
                 var mes = (string) o;
@@ -42,6 +41,7 @@ namespace LanroRen.Views.Kontrolle
                 var noteview = new NoteView((KriteriumNoteViewModel) o);
                 Navigation.PushAsync(noteview);
             });
+            BindingContext = Rubrik;
         }
 
         protected override void OnAppearing()

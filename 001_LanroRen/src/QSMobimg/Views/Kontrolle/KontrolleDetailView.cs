@@ -14,8 +14,6 @@ namespace LanroRen.Views.Kontrolle
 
             InitializeComponent();
 
-            BindingContext = Rubrik;
-
             if (Device.Idiom == TargetIdiom.Tablet)
                 MyLayout.Orientation = ScrollOrientation.Both;
 
@@ -30,6 +28,8 @@ namespace LanroRen.Views.Kontrolle
                 var view = new NoteView((KriteriumNoteViewModel) o);
                 Navigation.PushAsync(view);
             });
+
+            BindingContext = Rubrik;
         }
 
         protected override void OnAppearing()

@@ -56,6 +56,8 @@ namespace LanroRen.Views.Kontrolle
                 if (KontrolleKriteriumModel.PruefFlag != newValue)
                 {
                     KontrolleKriteriumModel.PruefFlag = newValue;
+                    OnPropertyChanged(nameof(PrufFlag));
+                    OnPropertyChanged(nameof(EditMaengelSwitch));
                     Changed?.Invoke(this, new EventArgs());
                     if (KontrolleKriteriumModel.PruefFlag != 1 && !Mangel)
                     { 
@@ -77,6 +79,7 @@ namespace LanroRen.Views.Kontrolle
                 if (KontrolleKriteriumModel.MaengelFlag != newValue)
                 {
                     KontrolleKriteriumModel.MaengelFlag = newValue;
+                    OnPropertyChanged(nameof(MangelFlag));
                     KontrolleKriteriumModel.MaengelDatum = DateTime.Now;
                     Changed?.Invoke(this, new EventArgs());
                     CheckForNotes(this);
