@@ -19,9 +19,10 @@ namespace AndroidHost
 {
     public sealed class Phone
     {
-        public const string Help = "commands: tap <target> | type <target> <text> | toggle <target> | pick <target> <number or text> | slide <target> <value> | "
-            + "menu <item number> <action> | refresh | back | answer <button> | sign [<target>] | map tap <lat> <lon> | map zoom <lat> <lon> <radius km> | "
-            + "map info <pin label> | wait <seconds> | quit   (a target is an x:Name, a visible text or a list item number; quote texts with spaces)";
+        public const string Help = "commands: tap <target> | type <target> <text> | toggle <target> | pick <target> <number, text or dd.MM.yyyy> | slide <target> <value> | "
+            + "menu <row> <action> | refresh | back | answer <button> | sign [<target>] | map tap <lat> <lon> | map zoom <lat> <lon> <radius km> | "
+            + "map info <pin label> | wait <seconds> | quit   (a target is an x:Name, a visible text or image name, a row number n, "
+            + "n.k for the k-th control of row n as printed, or n.X for the control named or labelled X in row n; quote texts with spaces)";
 
         private static readonly TimeSpan MaxPump = TimeSpan.FromSeconds(30);
         private readonly TextWriter output;
@@ -97,22 +98,27 @@ namespace AndroidHost
 
         private void Act(string verb, List<string> words)
         {
+            if (verb != "answer" && Activity?.PendingDialogs.Count > 0)
+            {
+                System.IO.File.AppendAllText("/tmp/h2dbg.txt", string.Join(" ", words) + " BLOCKED BY " + string.Join(";", Activity.PendingDialogs.Select(d => (d as AlertArguments)?.Title + ":" + (d as AlertArguments)?.Message)) + "\n" + Screen() + "\n");
+                throw new InvalidOperationException("a dialog is open: answer it first");
+            }
             switch (verb)
             {
                 case "tap":
-                    Tap(Find(Arg(words, 1)));
+                    Tap(Usable(Find(Arg(words, 1))));
                     break;
                 case "type":
-                    TypeInto(Find(Arg(words, 1), t => t is Entry || t is Editor || t is SearchBar || t is EntryCell), string.Join(" ", words.Skip(2)));
+                    TypeInto(Usable(Find(Arg(words, 1), t => t is Entry || t is Editor || t is SearchBar || t is EntryCell)), string.Join(" ", words.Skip(2)));
                     break;
                 case "toggle":
-                    Toggle(Find(Arg(words, 1), t => t is Switch || t is SwitchCell));
+                    Toggle(Usable(Find(Arg(words, 1), t => t is Switch || t is SwitchCell)));
                     break;
                 case "pick":
-                    Pick(Find(Arg(words, 1), t => t is Picker) as Picker ?? throw new InvalidOperationException("not a picker"), string.Join(" ", words.Skip(2)));
+                    Pick(Usable(Find(Arg(words, 1), t => t is Picker || t is DatePicker)), string.Join(" ", words.Skip(2)));
                     break;
                 case "slide":
-                    (Find(Arg(words, 1), t => t is Slider) as Slider ?? throw new InvalidOperationException("not a slider")).Value = Number(Arg(words, 2));
+                    (Usable(Find(Arg(words, 1), t => t is Slider)) as Slider ?? throw new InvalidOperationException("not a slider")).Value = Number(Arg(words, 2));
                     break;
                 case "menu":
                     var cell = ListItem(Arg(words, 1));
@@ -146,6 +152,22 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>A control the user cannot use (disabled) refuses the finger.</summary>
+        private static object Usable(object target)
+        {
+            if ((IsControl(target) && target is VisualElement v && !v.IsEnabled) || (target is Cell c && !c.IsEnabled))
+            {
+                throw new InvalidOperationException(target.GetType().Name + " is disabled");
+            }
+            return target;
+        }
+
+        private static bool IsControl(object thing)
+        {
+            return thing is Button || thing is Switch || thing is Entry || thing is Editor || thing is SearchBar || thing is Picker
+                || thing is DatePicker || thing is Slider || thing is SignaturePadView;
+        }
+
         private void Tap(object target)
         {
             switch (target)
@@ -154,10 +176,6 @@ namespace AndroidHost
                     item.Activate();
                     return;
                 case Button button:
-                    if (!button.IsEnabled)
-                    {
-                        throw new InvalidOperationException("button is disabled");
-                    }
                     button.SendClicked();
                     return;
                 case Switch sw:
@@ -228,8 +246,14 @@ namespace AndroidHost
             }
         }
 
-        private static void Pick(Picker picker, string choice)
+        private static void Pick(object target, string choice)
         {
+            if (target is DatePicker datePicker)
+            {
+                datePicker.Date = DateTime.ParseExact(choice, "dd.MM.yyyy", CultureInfo.InvariantCulture);
+                return;
+            }
+            var picker = target as Picker ?? throw new InvalidOperationException("not a picker");
             int index = int.TryParse(choice, out var number) ? number - 1 : picker.Items.IndexOf(choice);
             if (index < 0 || index >= picker.Items.Count)
             {
@@ -300,6 +324,8 @@ namespace AndroidHost
             public string Line;
             public int Depth;
             public int Number;
+            public int Row;
+            public string Address;
             public List<string> Texts = new List<string>();
         }
 
@@ -381,13 +407,7 @@ namespace AndroidHost
                             var header = headers.FirstOrDefault(h => ReferenceEquals(h.BindingContext, group));
                             items.Add(new Item { Depth = inner, Line = "[" + string.Join(" | ", header != null ? CellTexts(header) : new List<string> { group?.ToString() }) + "]" });
                         }
-                        number++;
-                        var texts = CellTexts(cell);
-                        var menu = cell.ContextActions.Count > 0 ? "  (menu: " + string.Join(", ", cell.ContextActions.Select(a => a.Text)) + ")" : "";
-                        items.Add(new Item { Thing = cell, Depth = inner, Number = number, Texts = texts, Line = number + ". " + string.Join(" | ", texts) + menu });
-                        var inside = new List<Item>();
-                        Walk(cell, inner + 1, inside, ref number);
-                        items.AddRange(inside.Where(i => i.Thing != cell).Select(i => new Item { Thing = i.Thing, Texts = i.Texts }));
+                        Row(cell, inner, items, ref number);
                     }
                     Walk(list.FooterElement, inner, items, ref number);
                     return;
@@ -400,7 +420,7 @@ namespace AndroidHost
                         }
                         foreach (var cell in section)
                         {
-                            Walk(cell, inner, items, ref number);
+                            Row(cell, inner, items, ref number);
                         }
                     }
                     return;
@@ -416,6 +436,66 @@ namespace AndroidHost
                 {
                     Walk(child, inner, items, ref number);
                 }
+            }
+        }
+
+        /// <summary>A row of a list or table: its number and texts on one line, below it its controls numbered n.k.</summary>
+        private static void Row(Cell cell, int depth, List<Item> items, ref int number)
+        {
+            var row = ++number;
+            var inside = new List<Item>();
+            var nested = 0;
+            if (cell is ViewCell viewCell)
+            {
+                Walk(viewCell.View, 0, inside, ref nested);
+            }
+            var texts = cell is ViewCell ? inside.Where(i => i.Line != null && !IsControl(i.Thing)).Select(TextOf).ToList() : CellTexts(cell);
+            var line = new StringBuilder(row + ".");
+            if (texts.Count > 0)
+            {
+                line.Append(' ').Append(string.Join(" | ", texts));
+            }
+            if (!string.IsNullOrEmpty(cell.XName))
+            {
+                line.Append("  #").Append(cell.XName);
+            }
+            if (!cell.IsEnabled)
+            {
+                line.Append(" (disabled)");
+            }
+            if (cell.ContextActions.Count > 0)
+            {
+                line.Append("  (menu: ").Append(string.Join(", ", cell.ContextActions.Select(a => a.Text))).Append(')');
+            }
+            items.Add(new Item { Thing = cell, Depth = depth, Number = row, Row = row, Texts = texts, Line = line.ToString() });
+            var k = 0;
+            foreach (var item in inside)
+            {
+                item.Row = row;
+                if (item.Line != null && IsControl(item.Thing))
+                {
+                    item.Address = row + "." + ++k;
+                    item.Line = item.Address + " " + item.Line;
+                    item.Depth = depth + 1;
+                }
+                else
+                {
+                    item.Line = null;
+                }
+                items.Add(item);
+            }
+        }
+
+        private static string TextOf(Item item)
+        {
+            switch (item.Thing)
+            {
+                case Label label:
+                    return OneLine(label.Text);
+                case Image image:
+                    return SourceName(image.Source);
+                default:
+                    return item.Line.Substring(item.Line.IndexOf(':') + 1).Trim();
             }
         }
 
@@ -451,8 +531,9 @@ namespace AndroidHost
                     item.Line = $"SearchBar{name} [{search.Placeholder}]: \"{search.Text}\"{extra}";
                     break;
                 case Button button:
-                    item.Texts.Add(button.Text);
-                    item.Line = $"Button{name}: [{button.Text}]{extra}";
+                    var face = string.IsNullOrEmpty(button.Text) ? button.Image?.File : button.Text;
+                    item.Texts.Add(face);
+                    item.Line = $"Button{name}: [{face}]{extra}";
                     break;
                 case Switch sw:
                     item.Line = $"Switch{name}: {(sw.IsToggled ? "on" : "off")}{extra}";
@@ -465,11 +546,15 @@ namespace AndroidHost
                     var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-";
                     item.Line = $"Picker{name} [{picker.Title}]: {selected}  (choices: {string.Join(" | ", picker.Items.Select((c, i) => (i + 1) + ":" + c))}){extra}";
                     break;
+                case DatePicker date:
+                    item.Line = $"DatePicker{name}: {date.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture)}{extra}";
+                    break;
                 case Image image:
                     if (image.Source == null)
                     {
                         return item;
                     }
+                    item.Texts.Add(SourceName(image.Source));
                     item.Line = $"Image{name}: {SourceName(image.Source)}{extra}";
                     break;
                 case ActivityIndicator busy:
@@ -523,7 +608,7 @@ namespace AndroidHost
                     var items = new List<Item>();
                     var number = 0;
                     Walk(viewCell.View, 0, items, ref number);
-                    return items.Where(i => i.Line != null).Select(i => i.Thing is Label l ? OneLine(l.Text) : i.Line.Substring(i.Line.IndexOf(':') + 1).Trim()).ToList();
+                    return items.Where(i => i.Line != null).Select(TextOf).ToList();
                 default:
                     return new List<string>();
             }
@@ -577,10 +662,16 @@ namespace AndroidHost
             {
                 return ListItem(target);
             }
-            var found = items.FirstOrDefault(i => (i.Thing as Element)?.XName == target)
-                ?? items.FirstOrDefault(i => i.Texts.Any(t => string.Equals(t?.Trim(), target, StringComparison.OrdinalIgnoreCase)))
-                ?? items.FirstOrDefault(i => i.Texts.Any(t => t != null && t.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0))
-                ?? throw new InvalidOperationException("nothing called \"" + target + "\" on the screen");
+            Item found = null;
+            var dot = target.IndexOf('.');
+            if (dot > 0 && int.TryParse(target.Substring(0, dot), out var row))
+            {
+                var rest = target.Substring(dot + 1);
+                found = items.FirstOrDefault(i => i.Address == target) ?? (int.TryParse(rest, out _) && items.Any(i => i.Row == row)
+                    ? throw new InvalidOperationException("row " + row + " has no control " + rest)
+                    : Match(items.Where(i => i.Row == row && !(i.Thing is Cell)), rest));
+            }
+            found = found ?? Match(items, target) ?? throw new InvalidOperationException("nothing called \"" + target + "\" on the screen");
             if (wanted == null || wanted(found.Thing))
             {
                 return found.Thing;
@@ -589,6 +680,13 @@ namespace AndroidHost
             var control = (cell == null ? null : items.FirstOrDefault(i => wanted(i.Thing) && CellOf(i.Thing) == cell))
                 ?? items.Skip(items.IndexOf(found) + 1).FirstOrDefault(i => wanted(i.Thing));
             return control?.Thing ?? found.Thing;
+        }
+
+        private static Item Match(IEnumerable<Item> items, string target)
+        {
+            return items.FirstOrDefault(i => (i.Thing as Element)?.XName == target)
+                ?? items.FirstOrDefault(i => i.Texts.Any(t => string.Equals(t?.Trim(), target, StringComparison.OrdinalIgnoreCase)))
+                ?? items.FirstOrDefault(i => i.Texts.Any(t => t != null && t.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0));
         }
 
         private static Cell CellOf(object thing)

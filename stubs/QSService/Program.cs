@@ -43,7 +43,8 @@ namespace QSService
             builder.WebHost.UseUrls(url);
             var app = builder.Build();
             Endpunkte.Anlegen(app, store, protokoll);
-            app.Start();
+            // Start and stop on the thread pool: the caller's thread may carry the app's main-loop SynchronizationContext.
+            Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             return new Server(app, store);
         }
 
@@ -54,8 +55,11 @@ namespace QSService
 
         public void Dispose()
         {
-            app.StopAsync().GetAwaiter().GetResult();
-            ((IDisposable)app).Dispose();
+            Task.Run(async () =>
+            {
+                await app.StopAsync();
+                await app.DisposeAsync();
+            }).GetAwaiter().GetResult();
         }
     }
 
@@ -237,7 +241,7 @@ namespace QSService
                 {
                     return JsonAntwort(JsonValue.Create(false));
                 }
-                store.PasswortSetzen(b, neu);
+                store.PasswortSetzen(b, neu, ctx.Request.Headers.Authorization.ToString().Split(':')[1]);
                 return JsonAntwort(JsonValue.Create(true));
             });
 

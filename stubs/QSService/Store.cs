@@ -98,13 +98,16 @@ namespace QSService
                 Convert.FromBase64String(Hash(passwort, b.Salt)), Convert.FromBase64String(b.PasswordHash));
         }
 
-        public void PasswortSetzen(Benutzer b, string passwort)
+        /// <summary>Sets the password and, as a password change does, ends the user's sessions (all but the one that changed it).</summary>
+        public void PasswortSetzen(Benutzer b, string passwort, string behaltenesToken = null)
         {
             lock (sperre)
             {
                 b.Salt = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
                 b.PasswordHash = Hash(passwort, b.Salt);
                 Schreiben("users.json", benutzer);
+                tokens.RemoveAll(t => t.Username == b.Username && t.TokenId.ToString() != behaltenesToken);
+                Schreiben("tokens.json", tokens);
             }
         }
 

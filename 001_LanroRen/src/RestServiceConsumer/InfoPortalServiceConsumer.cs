@@ -150,7 +150,7 @@ namespace LanroRen.RestServiceConsumer
 
         public Task<HttpResponseMessage> GetCheckCombatibilityWithService(string application, string version, string platform)
         {
-            return Senden(new RequestInfo("Compatibility", "Check", RequestMethod.Get, false, new[] { "application", "version", "platform" }), null, application, version, platform);
+            return Senden(new RequestInfo("Compatibility", "Check", RequestMethod.Get, false, new[] { "application", "version", "platform" }), null, false, false, application, version, platform);
         }
 
         // ---- Stammdaten

@@ -40,6 +40,7 @@ namespace LanroRen.Views.Kontrolle
         {
             Processing = true;
             Kontrolle = kontrolle;
+            KontrolleTransferHelper.LadeKontrollKriterien(kontrolle, true);
             var auftraggeberID = Kontrolle.AuftraggeberID;
             var baustellenArtID = Kontrolle.BaustellenArtID;
             if (kontrolle.Auftraggeber == null)

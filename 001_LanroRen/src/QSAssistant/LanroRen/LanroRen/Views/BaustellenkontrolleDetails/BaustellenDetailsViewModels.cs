@@ -821,6 +821,10 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
                 }
                 else
                 {
+                    if (!IsLoading)
+                    {
+                        dbKontrolleAnsprechpartner.Loeschen(dbKontrolleAnsprechpartner.Laden(false).Where(x => x.KontrolleID == Kontrolle.ID).Select(x => (object)x.ID));
+                    }
                     Kontrolle.KontrolleAnsprechpartner = null;
                 }
                 SetzeEigenschaft(ref ansprechpartnerAuftraggeberAuswahlItems, value);

@@ -104,7 +104,7 @@ namespace LanroRen.Views.Auswahl
 
                 if (!hatMehrfachAuswahl)
                 {
-                    foreach (var gruppe in (BindingContext as AuswahlViewModel).AuswahlItems)
+                    foreach (var gruppe in auswahlItemsStore)
                     {
                         foreach (var item in gruppe)
                         {

@@ -37,7 +37,7 @@ namespace LanroRen.Views.Auswahl
         public void Close(object sender)
         {
             var ausgewaehlte = new List<IModelAuswahl>();
-            foreach (var gruppe in auswahlItems)
+            foreach (var gruppe in auswahlItemsVollstaendig)
             {
                 foreach (var item in gruppe)
                 {
@@ -71,6 +71,7 @@ namespace LanroRen.Views.Auswahl
             }
             set
             {
+                auswahlItemsVollstaendig = auswahlItemsVollstaendig ?? value;
                 SetzeEigenschaft(ref auswahlItems, value);
             }
         }

@@ -1,0 +1,57 @@
+using Xunit;
+
+namespace LanroRen.Tests.Jobs
+{
+    [Collection("QSService")]
+    public class AuswahlTests
+    {
+        private readonly QSServiceFixture server;
+
+        public AuswahlTests(QSServiceFixture server)
+        {
+            this.server = server;
+        }
+
+        private Telefon MitNeuerKontrolle()
+        {
+            var telefon = new Telefon();
+            telefon.AnmeldenUndLaden(server);
+            telefon.Do("tap addKontrolleButton", "tap Baustellenart", "tap Kabelverlegung");
+            return telefon;
+        }
+
+        [Fact]
+        public void SingleSelectionThroughTheSearchReplacesTheFormerChoice()
+        {
+            using (var telefon = MitNeuerKontrolle())
+            {
+                var screen = telefon.Do("tap Kontrollart", "tap Abnahmekontrolle", "tap Kontrollart", "type Search regel");
+                Assert.Contains("Regelkontrolle", screen);
+                Assert.DoesNotContain("Abnahmekontrolle", screen);
+
+                screen = telefon.Do("tap Regelkontrolle");
+                Assert.Contains("(BaustellenDetailsView)", screen);
+                Assert.Contains("Regelkontrolle", screen);
+                screen = telefon.Do("tap Kontrollart");
+                Assert.Contains("Regelkontrolle | ✔", screen);
+                Assert.DoesNotContain("Abnahmekontrolle | ✔", screen);
+            }
+        }
+
+        [Fact]
+        public void MultipleSelectionKeepsChoicesHiddenByTheSearchAndAnEmptyChoice()
+        {
+            using (var telefon = MitNeuerKontrolle())
+            {
+                var screen = telefon.Do("tap Ansprechpartner", "tap Becker", "type Search schu", "tap Schulz", "tap Speichern");
+                Assert.Contains("Becker, Max; Schulz, Anna", screen);
+
+                telefon.Do("tap Ansprechpartner", "tap Becker", "tap Schulz", "tap Speichern", "back");
+                telefon.Neustart();
+                screen = telefon.Do("tap Bauunternehmen Schmitt GmbH", "tap Ansprechpartner");
+                Assert.Contains("Becker, Max", screen);
+                Assert.DoesNotContain("✔", screen);
+            }
+        }
+    }
+}

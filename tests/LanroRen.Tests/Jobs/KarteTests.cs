@@ -1,0 +1,95 @@
+using System;
+using Xunit;
+
+namespace LanroRen.Tests.Jobs
+{
+    /// <summary>The phone stands in Kassel (LANROREN_GPS); the map page, its renderer and the address file answer as on the device.</summary>
+    [Collection("QSService")]
+    public class KarteTests : IDisposable
+    {
+        private readonly QSServiceFixture server;
+
+        public KarteTests(QSServiceFixture server)
+        {
+            this.server = server;
+            Environment.SetEnvironmentVariable("LANROREN_GPS", "51.3300,9.4930");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("LANROREN_GPS", null);
+        }
+
+        /// <summary>Logs in, creates a Kontrolle of the Auftraggeber named (its Firma chosen by itself) and opens the map at the phone's position.</summary>
+        private Telefon MitKarte(params string[] auftraggeberWaehlen)
+        {
+            var telefon = new Telefon();
+            telefon.AnmeldenUndLaden(server);
+            telefon.Do("tap addKontrolleButton");
+            telefon.Do(auftraggeberWaehlen);
+            telefon.Do("tap Baustellenart", "tap Kabelverlegung", "tap adresseButton");
+            Assert.Contains("Ort: Holländische Straße 86,34127 Kassel", telefon.WarteAuf("Ort:"));
+            return telefon;
+        }
+
+        [Fact]
+        public void PointTappedOnTheMapGivesTheAddressOfTheKontrolle()
+        {
+            using (var telefon = MitKarte())
+            {
+                var screen = telefon.Do("map tap 51.3188 9.4983");
+                Assert.Contains("Ort: Obere Königsstraße 8,34117 Kassel (Mitte)", screen);
+                screen = telefon.Do("tap Speichern");
+                Assert.Contains("--- Alert: Straße übernehmen?: Soll die Straße mit übernommen werden?", screen);
+
+                screen = telefon.Do("answer Ja");
+                Assert.Contains("(BaustellenDetailsView)", screen);
+                Assert.Contains("strasseEntry []: \"Obere Königsstraße 8\"", screen);
+                Assert.Contains("plzEntry []: \"34117\"", screen);
+                Assert.Contains("ortEntry []: \"Kassel (Mitte)\"", screen);
+            }
+        }
+
+        [Fact]
+        public void StoredLocationsOfTheAuftraggeberShowWhenZoomedInAndTheirPinGivesTheStreet()
+        {
+            using (var telefon = MitKarte())
+            {
+                Assert.DoesNotContain("Königsplatz", telefon.Do("map zoom 51.3155 9.4977 5"));
+                Assert.DoesNotContain("Vellmar Mitte", telefon.Do("map zoom 51.356 9.47 0.3"));
+                Assert.Contains("pin \"Königsplatz\" Fernwärme Königsplatz, Abschnitt 2", telefon.Do("map zoom 51.3155 9.4977 0.3"));
+
+                var screen = telefon.Do("map info Königsplatz");
+                Assert.Contains("(BaustellenDetailsView)", screen);
+                Assert.Contains("strasseEntry []: \"Königsplatz\"", screen);
+                Assert.Contains("plzEntry []: \"34117\"", screen);
+            }
+        }
+
+        [Fact]
+        public void WithoutAnActiveStreetLabelSavingTakesNoStreetAndDoesNotAsk()
+        {
+            using (var telefon = MitKarte("tap Auftraggeber", "tap Netzbau Fulda-Werra"))
+            {
+                var screen = telefon.Do("map tap 51.3188 9.4983", "tap Speichern");
+                Assert.DoesNotContain("--- Alert", screen);
+                Assert.Contains("strasseEntry []: \"\"", screen);
+                Assert.Contains("plzEntry []: \"34117\"", screen);
+            }
+        }
+
+        [Fact]
+        public void PointWithoutAddressIsReportedAndChangesNothing()
+        {
+            using (var telefon = MitKarte())
+            {
+                var screen = telefon.Do("map tap 54.5 5.0");
+                Assert.Contains("--- Alert: Adresse ermitteln: Es konnte keine Adresse an diesem Punkt ermittelt werden.", screen);
+
+                screen = telefon.Do("answer OK", "tap Speichern");
+                Assert.Contains("(BaustellenDetailsView)", screen);
+                Assert.Contains("plzEntry []: \"\"", screen);
+            }
+        }
+    }
+}
