@@ -26,7 +26,7 @@ namespace Plugin.Media
             Directory.CreateDirectory(folder);
             var path = Path.Combine(folder, string.IsNullOrEmpty(options?.Name) ? $"IMG_{DateTime.Now:yyyyMMdd_HHmmss}.jpg" : options.Name);
             File.WriteAllBytes(path, Convert.FromBase64String(Picture));
-            Android.App.Instrumentation.Show("Camera: picture taken (" + Path.GetFileName(path) + ")");
+            Android.App.Instrumentation.Show($"Camera: picture taken ({Path.GetFileName(path)}, quality {options?.CompressionQuality} %, size {options?.CustomPhotoSize} %)");
             return Task.FromResult(new MediaFile(path, () => File.OpenRead(path)));
         }
 

@@ -100,7 +100,6 @@ namespace AndroidHost
         {
             if (verb != "answer" && Activity?.PendingDialogs.Count > 0)
             {
-                System.IO.File.AppendAllText("/tmp/h2dbg.txt", string.Join(" ", words) + " BLOCKED BY " + string.Join(";", Activity.PendingDialogs.Select(d => (d as AlertArguments)?.Title + ":" + (d as AlertArguments)?.Message)) + "\n" + Screen() + "\n");
                 throw new InvalidOperationException("a dialog is open: answer it first");
             }
             switch (verb)

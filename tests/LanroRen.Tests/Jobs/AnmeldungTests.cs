@@ -36,14 +36,82 @@ namespace LanroRen.Tests.Jobs
         {
             using (var telefon = new Telefon())
             {
-                telefon.Anmelden(server);
-                var screen = telefon.WarteAuf("Aktualisiert:");
+                var screen = telefon.AnmeldenUndLaden(server);
                 Assert.Contains("(BaustellenkontrolleView)", screen);
                 Assert.Contains("Paul Prüfer", screen);
                 var benutzer = server.Server.Store.FindeBenutzer(QSServiceFixture.Username);
                 Assert.Equal(server.Server.Store.Liste("KriterienKatalog", benutzer).Count, new Datenbank<KriterienKatalogModel>().Laden(false).Count());
                 Assert.Equal(server.Server.Store.Liste("LabelUebersetzung", benutzer).Count, new Datenbank<LabelUebersetzungModel>().Laden(false).Count());
                 Assert.Equal(new[] { 1, 2 }, new Datenbank<AuftraggeberModel>().Laden(false).Select(a => a.ID).OrderBy(i => i));
+            }
+        }
+
+        [Fact]
+        public void RestartOpensTheListDirectly()
+        {
+            using (var telefon = new Telefon())
+            {
+                telefon.AnmeldenUndLaden(server);
+                telefon.Neustart();
+                var screen = telefon.Phone.Screen();
+                Assert.Contains("(BaustellenkontrolleView) ===", screen);
+                Assert.Contains("Paul Prüfer", screen);
+                Assert.Contains("Aktualisiert:", screen);
+            }
+        }
+
+        [Fact]
+        public void RefreshDownloadsAgain()
+        {
+            using (var telefon = new Telefon())
+            {
+                telefon.AnmeldenUndLaden(server);
+                var vorher = LetzteAktualisierung();
+                new Datenbank<FirmaModel>().AlleLoeschen();
+
+                telefon.Do("tap init_button");
+                Assert.True(MainLoop.RunUntil(() => LetzteAktualisierung() != vorher, TimeSpan.FromSeconds(30)));
+                Assert.Equal(3, new Datenbank<FirmaModel>().Laden(false).Count());
+                Assert.Contains(LanroRen.Utilites.KontrolleTransferHelper.GetLastUpdateDateInfoString(), telefon.Phone.Screen());
+            }
+        }
+
+        [Fact]
+        public void ListShowsOpenAndTransferredKontrollenUserAndConnectivity()
+        {
+            using (var telefon = new Telefon())
+            {
+                telefon.AnmeldenUndLaden(server);
+                Kontrolle(1, false);
+                Kontrolle(2, true, "2026-00042");
+
+                telefon.Do("refresh");
+                var screen = telefon.WarteAuf("Signal_gruen_klein.png");
+                var offen = screen.IndexOf("[Offen]");
+                var uebertragen = screen.IndexOf("[Übertragen]");
+                Assert.True(offen > 0 && uebertragen > offen, screen);
+                Assert.Contains("1. kontrolle_yellow.png | Bauunternehmen Schmitt GmbH | Stadtwerke Kassel-Nord, Tiefbau", screen);
+                Assert.Contains("| 2026-00042", screen.Substring(uebertragen));
+                Assert.Contains("Paul Prüfer", screen);
+            }
+        }
+
+        [Fact]
+        public void StartDeletesTransferredKontrollenOlderThanTheInterval()
+        {
+            using (var telefon = new Telefon())
+            {
+                telefon.AnmeldenUndLaden(server);
+                Kontrolle(31, true, "2026-00001");
+                var neu = Kontrolle(29, true, "2026-00002");
+                var offen = Kontrolle(60, false);
+
+                telefon.Neustart();
+
+                var screen = telefon.Phone.Screen();
+                Assert.DoesNotContain("2026-00001", screen);
+                Assert.Contains("2026-00002", screen);
+                Assert.Equal(new[] { neu.ID, offen.ID }, new Datenbank<KontrolleModel>().Laden(false).Select(k => k.ID).OrderBy(i => i));
             }
         }
 
@@ -69,45 +137,11 @@ namespace LanroRen.Tests.Jobs
         }
 
         [Fact]
-        public void RestartOpensTheListDirectly()
-        {
-            using (var telefon = new Telefon())
-            {
-                telefon.Anmelden(server);
-                telefon.WarteAuf("Aktualisiert:");
-                telefon.Neustart();
-                var screen = telefon.Phone.Screen();
-                Assert.Contains("(BaustellenkontrolleView) ===", screen);
-                Assert.Contains("Paul Prüfer", screen);
-                Assert.Contains("Aktualisiert:", screen);
-            }
-        }
-
-        [Fact]
-        public void RefreshDownloadsAgain()
-        {
-            using (var telefon = new Telefon())
-            {
-                telefon.Anmelden(server);
-                telefon.WarteAuf("Aktualisiert:");
-                var vorher = LetzteAktualisierung();
-                new Datenbank<FirmaModel>().AlleLoeschen();
-
-                telefon.Do("tap init_button");
-                MainLoop.RunUntil(() => LetzteAktualisierung() != vorher, TimeSpan.FromSeconds(30));
-
-                Assert.Equal(3, new Datenbank<FirmaModel>().Laden(false).Count());
-                Assert.Contains(LanroRen.Utilites.KontrolleTransferHelper.GetLastUpdateDateInfoString(), telefon.Phone.Screen());
-            }
-        }
-
-        [Fact]
         public void RefreshLogsInAgainWhenTheServerNoLongerKnowsTheToken()
         {
             using (var telefon = new Telefon())
             {
-                telefon.Anmelden(server);
-                telefon.WarteAuf("Aktualisiert:");
+                telefon.AnmeldenUndLaden(server);
                 var vorher = LetzteAktualisierung();
                 var token = DependencyService.Get<ICredentialsService>().Token;
                 server.Server.Store.FindeToken(token.TokenId.ToString()).ExpiryDateTime = DateTime.UtcNow.AddMinutes(-1);
@@ -115,47 +149,6 @@ namespace LanroRen.Tests.Jobs
                 telefon.Do("tap init_button");
                 Assert.True(MainLoop.RunUntil(() => LetzteAktualisierung() != vorher, TimeSpan.FromSeconds(30)));
                 Assert.NotEqual(token.TokenId, DependencyService.Get<ICredentialsService>().Token.TokenId);
-            }
-        }
-
-        [Fact]
-        public void ListShowsOpenAndTransferredKontrollenUserAndConnectivity()
-        {
-            using (var telefon = new Telefon())
-            {
-                telefon.Anmelden(server);
-                telefon.WarteAuf("Aktualisiert:");
-                Kontrolle(1, false);
-                Kontrolle(2, true, "2026-00042");
-
-                telefon.Do("refresh");
-                var screen = telefon.WarteAuf("Signal_gruen_klein.png");
-                var offen = screen.IndexOf("[Offen]");
-                var uebertragen = screen.IndexOf("[Übertragen]");
-                Assert.True(offen > 0 && uebertragen > offen, screen);
-                Assert.Contains("1. kontrolle_yellow.png | Bauunternehmen Schmitt GmbH | Stadtwerke Kassel-Nord, Tiefbau", screen);
-                Assert.Contains("| 2026-00042", screen.Substring(uebertragen));
-                Assert.Contains("Paul Prüfer", screen);
-            }
-        }
-
-        [Fact]
-        public void StartDeletesTransferredKontrollenOlderThanTheInterval()
-        {
-            using (var telefon = new Telefon())
-            {
-                telefon.Anmelden(server);
-                telefon.WarteAuf("Aktualisiert:");
-                var alt = Kontrolle(31, true, "2026-00001");
-                var neu = Kontrolle(29, true, "2026-00002");
-                var offen = Kontrolle(60, false);
-
-                telefon.Neustart();
-
-                var screen = telefon.Phone.Screen();
-                Assert.DoesNotContain("2026-00001", screen);
-                Assert.Contains("2026-00002", screen);
-                Assert.Equal(new[] { neu.ID, offen.ID }, new Datenbank<KontrolleModel>().Laden(false).Select(k => k.ID).OrderBy(i => i));
             }
         }
     }

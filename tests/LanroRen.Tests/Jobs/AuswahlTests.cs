@@ -44,7 +44,7 @@ namespace LanroRen.Tests.Jobs
             using (var telefon = MitNeuerKontrolle())
             {
                 var screen = telefon.Do("tap Ansprechpartner", "tap Becker", "type Search schu", "tap Schulz", "tap Speichern");
-                Assert.Contains("Becker, Max; Schulz, Anna", screen);
+                Assert.True(screen.Contains("Becker, Max; Schulz, Anna"), screen);
 
                 telefon.Do("tap Ansprechpartner", "tap Becker", "tap Schulz", "tap Speichern", "back");
                 telefon.Neustart();

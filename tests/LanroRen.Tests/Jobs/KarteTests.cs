@@ -28,7 +28,8 @@ namespace LanroRen.Tests.Jobs
             telefon.Do("tap addKontrolleButton");
             telefon.Do(auftraggeberWaehlen);
             telefon.Do("tap Baustellenart", "tap Kabelverlegung", "tap adresseButton");
-            Assert.Contains("Ort: Holländische Straße 86,34127 Kassel", telefon.WarteAuf("Ort:"));
+            var s = telefon.WarteAuf("Ort:");
+            Assert.True(s.Contains("Ort: Holländische Straße 86,34127 Kassel"), s);
             return telefon;
         }
 

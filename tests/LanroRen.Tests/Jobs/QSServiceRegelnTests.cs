@@ -73,20 +73,12 @@ namespace LanroRen.Tests.Jobs
             {
                 try
                 {
-                    telefon.Anmelden(server);
-                    telefon.WarteAuf("Aktualisiert:");
+                    telefon.AnmeldenUndLaden(server);
                     var vorher = letzteAktualisierung();
                     android["MinimumVersion"] = "1.1.0";
                     android["CurrentVersion"] = "1.1.0";
 
                     telefon.Do("tap init_button");
-                    var fehler = new System.Collections.Generic.List<string>();
-                    MainLoop.UnhandledException += e => fehler.Add(e.ToString());
-                    telefon.Phone.Do("wait 5");
-                    var dbg = LanroRen.Helpers.Compatibility.CheckWithService();
-                    MainLoop.RunUntil(() => dbg.IsCompleted, TimeSpan.FromSeconds(10));
-                    fehler.Add("direct: " + dbg.Status + " " + (dbg.IsCompleted ? dbg.Result.ToString() : "") + " " + ((LanroRen.Views.Baustellenkontrolle.BaustellenkontrolleViewModel)Xamarin.Forms.Internals.Screen.TopPage.BindingContext).Processing);
-                    System.IO.File.WriteAllText("/tmp/t1-debug.txt", telefon.Phone.Screen() + "\n" + string.Join("\n", fehler) + telefon.Phone.Activity.PendingDialogs.Count());
                     Assert.Contains("--- Alert: App-Update verfügbar:", telefon.WarteAuf("--- Alert"));
                     var screen = telefon.Do("answer Danke schön!");
                     Assert.Contains("--- Alert: Inkompatible App-Version: Die verwendete Version", screen);

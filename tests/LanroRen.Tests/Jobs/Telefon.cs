@@ -31,6 +31,18 @@ namespace LanroRen.Tests.Jobs
             Neustart();
         }
 
+        /// <summary>A phone whose device folder starts as a copy of another phone's (e.g. one that has logged in before).</summary>
+        public Telefon(string vorlage)
+        {
+            foreach (var datei in Directory.GetFiles(vorlage, "*", SearchOption.AllDirectories))
+            {
+                var ziel = Path.Combine(Ordner, Path.GetRelativePath(vorlage, datei));
+                Directory.CreateDirectory(Path.GetDirectoryName(ziel));
+                File.Copy(datei, ziel);
+            }
+            Neustart();
+        }
+
         /// <summary>Starts the app again on the same device folder.</summary>
         public void Neustart()
         {
@@ -67,6 +79,8 @@ namespace LanroRen.Tests.Jobs
         public string AnmeldenUndLaden(QSServiceFixture server)
         {
             Anmelden(server);
+            WarteAuf("Aktualisiert:");
+            MainLoop.Pump(TimeSpan.FromSeconds(30));
             return WarteAuf("Paul Prüfer");
         }
 

@@ -39,6 +39,7 @@ namespace LanroRen.Views.Settings {
         {
             var currPage =  (ContentPage) (Application.Current.MainPage.Navigation.NavigationStack [ Application.Current.MainPage.Navigation.NavigationStack.Count - 1 ]);
             try {
+                await Utilites.KontrolleTransferHelper.EnsureLogin(service, ipsc);
                 var response = await ipsc.UpdatePassword(new UpdatePasswordModel(PwNew1, PwOld, username));
                 if(response != null ) 
                 {
