@@ -172,9 +172,14 @@ namespace Xamarin.Forms.Internals
 
         public static bool IsMainThread => s_mainThread == Thread.CurrentThread;
 
-        /// <summary>Makes the calling thread the main thread: await continuations come back to it through the loop.</summary>
+        /// <summary>Makes the calling thread the main thread: await continuations come back to it through the loop. A new start: work and timers left from an earlier run are dropped.</summary>
         public static void Install()
         {
+            lock (s_lock)
+            {
+                s_queue.Clear();
+                s_timers.Clear();
+            }
             s_mainThread = Thread.CurrentThread;
             s_context = s_context ?? new LoopContext();
             SynchronizationContext.SetSynchronizationContext(s_context);

@@ -49,7 +49,7 @@ namespace LanroRen.Tests.Jobs
                 telefon.Do("tap Ansprechpartner", "tap Becker", "tap Schulz", "tap Speichern", "back");
                 telefon.Neustart();
                 screen = telefon.Do("tap Bauunternehmen Schmitt GmbH", "tap Ansprechpartner");
-                Assert.Contains("Becker, Max", screen);
+                Assert.True(screen.Contains("Becker, Max"), screen);
                 Assert.DoesNotContain("✔", screen);
             }
         }

@@ -28,8 +28,7 @@ namespace LanroRen.Tests.Jobs
             telefon.Do("tap addKontrolleButton");
             telefon.Do(auftraggeberWaehlen);
             telefon.Do("tap Baustellenart", "tap Kabelverlegung", "tap adresseButton");
-            var s = telefon.WarteAuf("Ort:");
-            Assert.True(s.Contains("Ort: Holländische Straße 86,34127 Kassel"), s);
+            Assert.Contains("Ort: Holländische Straße 86,34127 Kassel", telefon.WarteAuf("Ort:"));
             return telefon;
         }
 

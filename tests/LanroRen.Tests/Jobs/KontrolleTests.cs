@@ -57,7 +57,7 @@ namespace LanroRen.Tests.Jobs
             {
                 var letzteWoche = DateTime.Today.AddDays(-7);
                 var screen = telefon.Do("pick datumPicker " + letzteWoche.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture), "back", "menu 1 Kopieren");
-                Assert.True(2 == screen.Split("Bauunternehmen Schmitt GmbH").Length - 1, screen);
+                Assert.Equal(2, screen.Split("Bauunternehmen Schmitt GmbH").Length - 1);
 
                 var kontrollen = new Datenbank<KontrolleModel>().Laden(false).OrderBy(k => k.ID).ToList();
                 Assert.Equal(new[] { letzteWoche, DateTime.Today }, kontrollen.Select(k => k.KontrolleDatum.Date));

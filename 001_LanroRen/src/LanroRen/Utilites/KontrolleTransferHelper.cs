@@ -426,6 +426,7 @@ namespace LanroRen.Utilites
                 Transfering = false;
             }
             result.TransferStatus = kontrolle.Status;
+            TransferCheckResult = result;
             return result;
         }
 

@@ -173,6 +173,7 @@ namespace LanroRen.Droid
             else if (account != null && account.Properties.ContainsKey("Token"))
             {
                 account.Properties.Remove("Token");
+                AccountStore.Create(Xamarin.Forms.Forms.Context).Save(account, App.AppName);
             }
         }
     }

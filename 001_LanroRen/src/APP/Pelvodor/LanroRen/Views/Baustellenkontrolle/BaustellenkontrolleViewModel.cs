@@ -312,7 +312,7 @@ namespace LanroRen.Views.Baustellenkontrolle
 
                         await Task.Run(() =>
                         {
-                            dbKontrolle.Query("UPDATE KontrolleModel SET Uebertragungsstatus=?, TransferStateInPersent=? WHERE ID=?", item.Uebertragungsstatus, e.TransferStateInPersent, e.KontrolleID);
+                            dbKontrolle.Query<KontrolleModel>("UPDATE KontrolleModel SET Uebertragungsstatus=?, TransferStateInPersent=? WHERE ID=?", item.Uebertragungsstatus, e.TransferStateInPersent, e.KontrolleID);
                         });
 
                         Reload(e.Kontrolle);

@@ -362,7 +362,7 @@ namespace LanroRen.Views.Zusammenfassung
 					{
 						var savedKontrolle = dbKontrolle.Laden (kontrolle.ID);
 						if (savedKontrolle.Status != "TRANSFERRED") {
-							kontrolle.Status = "TRANSFER_CANCELATION";
+							kontrolle.Status = KontrolleTransferHelper.GetInstance().Transfering ? "TRANSFER_CANCELATION" : "NEW";
 							dbKontrolle.Update (kontrolle, false);
 						}
 					}
