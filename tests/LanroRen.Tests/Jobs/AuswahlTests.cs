@@ -16,7 +16,9 @@ namespace LanroRen.Tests.Jobs
         {
             var telefon = new Telefon();
             telefon.AnmeldenUndLaden(server);
-            telefon.Do("tap addKontrolleButton", "tap Baustellenart", "tap Kabelverlegung");
+            telefon.Do("tap addKontrolleButton");
+            telefon.WarteAuf("(BaustellenDetailsView)");
+            telefon.Do("tap Baustellenart", "tap Kabelverlegung");
             return telefon;
         }
 
@@ -44,12 +46,14 @@ namespace LanroRen.Tests.Jobs
             using (var telefon = MitNeuerKontrolle())
             {
                 var screen = telefon.Do("tap Ansprechpartner", "tap Becker", "type Search schu", "tap Schulz", "tap Speichern");
-                Assert.True(screen.Contains("Becker, Max; Schulz, Anna"), screen);
+                Assert.Contains("Becker, Max; Schulz, Anna", screen);
 
                 telefon.Do("tap Ansprechpartner", "tap Becker", "tap Schulz", "tap Speichern", "back");
                 telefon.Neustart();
-                screen = telefon.Do("tap Bauunternehmen Schmitt GmbH", "tap Ansprechpartner");
-                Assert.True(screen.Contains("Becker, Max"), screen);
+                telefon.Do("tap Bauunternehmen Schmitt GmbH");
+                telefon.WarteAuf("(BaustellenDetailsView)");
+                screen = telefon.Do("tap Ansprechpartner");
+                Assert.Contains("Becker, Max", screen);
                 Assert.DoesNotContain("✔", screen);
             }
         }

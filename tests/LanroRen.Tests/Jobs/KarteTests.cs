@@ -26,6 +26,7 @@ namespace LanroRen.Tests.Jobs
             var telefon = new Telefon();
             telefon.AnmeldenUndLaden(server);
             telefon.Do("tap addKontrolleButton");
+            telefon.WarteAuf("(BaustellenDetailsView)");
             telefon.Do(auftraggeberWaehlen);
             telefon.Do("tap Baustellenart", "tap Kabelverlegung", "tap adresseButton");
             Assert.Contains("Ort: Holländische Straße 86,34127 Kassel", telefon.WarteAuf("Ort:"));
@@ -37,9 +38,9 @@ namespace LanroRen.Tests.Jobs
         {
             using (var telefon = MitKarte())
             {
-                var screen = telefon.Do("map tap 51.3188 9.4983");
-                Assert.Contains("Ort: Obere Königsstraße 8,34117 Kassel (Mitte)", screen);
-                screen = telefon.Do("tap Speichern");
+                telefon.Do("map tap 51.3188 9.4983");
+                telefon.WarteAuf("Ort: Obere Königsstraße 8,34117 Kassel (Mitte)");
+                var screen = telefon.Do("tap Speichern");
                 Assert.Contains("--- Alert: Straße übernehmen?: Soll die Straße mit übernommen werden?", screen);
 
                 screen = telefon.Do("answer Ja");
@@ -59,8 +60,8 @@ namespace LanroRen.Tests.Jobs
                 Assert.DoesNotContain("Vellmar Mitte", telefon.Do("map zoom 51.356 9.47 0.3"));
                 Assert.Contains("pin \"Königsplatz\" Fernwärme Königsplatz, Abschnitt 2", telefon.Do("map zoom 51.3155 9.4977 0.3"));
 
-                var screen = telefon.Do("map info Königsplatz");
-                Assert.Contains("(BaustellenDetailsView)", screen);
+                telefon.Do("map info Königsplatz");
+                var screen = telefon.WarteAuf("(BaustellenDetailsView)");
                 Assert.Contains("strasseEntry []: \"Königsplatz\"", screen);
                 Assert.Contains("plzEntry []: \"34117\"", screen);
             }
@@ -71,7 +72,9 @@ namespace LanroRen.Tests.Jobs
         {
             using (var telefon = MitKarte("tap Auftraggeber", "tap Netzbau Fulda-Werra"))
             {
-                var screen = telefon.Do("map tap 51.3188 9.4983", "tap Speichern");
+                telefon.Do("map tap 51.3188 9.4983");
+                telefon.WarteAuf("Ort: Obere Königsstraße");
+                var screen = telefon.Do("tap Speichern");
                 Assert.DoesNotContain("--- Alert", screen);
                 Assert.Contains("strasseEntry []: \"\"", screen);
                 Assert.Contains("plzEntry []: \"34117\"", screen);
@@ -83,7 +86,8 @@ namespace LanroRen.Tests.Jobs
         {
             using (var telefon = MitKarte())
             {
-                var screen = telefon.Do("map tap 54.5 5.0");
+                telefon.Do("map tap 54.5 5.0");
+                var screen = telefon.WarteAuf("--- Alert");
                 Assert.Contains("--- Alert: Adresse ermitteln: Es konnte keine Adresse an diesem Punkt ermittelt werden.", screen);
 
                 screen = telefon.Do("answer OK", "tap Speichern");

@@ -22,7 +22,9 @@ namespace LanroRen.Tests.Jobs
         {
             var telefon = new Telefon();
             telefon.AnmeldenUndLaden(server);
-            telefon.Do("tap addKontrolleButton", "tap Baustellenart", "tap Kabelverlegung");
+            telefon.Do("tap addKontrolleButton");
+            telefon.WarteAuf("(BaustellenDetailsView)");
+            telefon.Do("tap Baustellenart", "tap Kabelverlegung");
             return telefon;
         }
 
@@ -32,7 +34,9 @@ namespace LanroRen.Tests.Jobs
             using (var telefon = new Telefon())
             {
                 telefon.AnmeldenUndLaden(server);
-                var screen = telefon.Do("tap addKontrolleButton", "tap Baustellenart");
+                telefon.Do("tap addKontrolleButton");
+                telefon.WarteAuf("(BaustellenDetailsView)");
+                var screen = telefon.Do("tap Baustellenart");
                 Assert.Contains("(AuswahlView)", screen);
                 Assert.Contains("Rohrleitungsbau", screen);
                 screen = telefon.Do("tap Kabelverlegung", "tap Kontrollart");
@@ -43,8 +47,8 @@ namespace LanroRen.Tests.Jobs
                 Assert.Contains("Bauunternehmen Schmitt GmbH | Stadtwerke Kassel-Nord, Kabelverlegung", screen);
 
                 telefon.Neustart();
-                screen = telefon.Do("tap Bauunternehmen Schmitt GmbH");
-                Assert.Contains("(BaustellenDetailsView)", screen);
+                telefon.Do("tap Bauunternehmen Schmitt GmbH");
+                screen = telefon.WarteAuf("(BaustellenDetailsView)");
                 Assert.Contains("Regelkontrolle", screen);
                 Assert.Contains("\"4711\"", screen);
             }
@@ -72,7 +76,9 @@ namespace LanroRen.Tests.Jobs
             using (var telefon = new Telefon())
             {
                 telefon.AnmeldenUndLaden(server);
-                var screen = telefon.Do("tap addKontrolleButton", "back", "menu 1 Löschen");
+                telefon.Do("tap addKontrolleButton");
+                telefon.WarteAuf("(BaustellenDetailsView)");
+                var screen = telefon.Do("back", "menu 1 Löschen");
                 Assert.Contains("--- Alert: Löschen?: Sind Sie sicher, dass Sie die Kontrolle löschen wollen?", screen);
                 screen = telefon.Do("answer Nein");
                 Assert.Contains("Stadtwerke Kassel-Nord", screen);
@@ -120,8 +126,8 @@ namespace LanroRen.Tests.Jobs
                 Assert.Contains("Bauunternehmen Schmitt GmbH", screen);
                 Assert.DoesNotContain("Löschen", screen);
 
-                screen = telefon.Do("tap Bauunternehmen Schmitt GmbH");
-                Assert.Contains("Entry#auftragsnummerEntry []: \"\" (disabled)", screen);
+                telefon.Do("tap Bauunternehmen Schmitt GmbH");
+                Assert.Contains("Entry#auftragsnummerEntry []: \"\" (disabled)", telefon.WarteAuf("(BaustellenDetailsView)"));
                 screen = telefon.Do("tap kontrolleButton");
                 Assert.Contains("--- Alert: Warnung: Diese Funktion ist bei übertragenen Kontrollen nicht verfügbar.", screen);
             }
