@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using LanroRen.Data;
 using LanroRen.Models;
 using LanroRen.PasswordManager;
+using LanroRen.Utilites;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -20,8 +21,6 @@ namespace LanroRen.Tests.Jobs
     [Collection("QSService")]
     public class UebertragungTests
     {
-        private const string Abschliessen = "toggle \"Rubrik abgearbeitet\"";
-
         private readonly QSServiceFixture server;
 
         private readonly QSService.Benutzer benutzer;
@@ -71,20 +70,37 @@ namespace LanroRen.Tests.Jobs
                 }
             }
 
+            /// <summary>Lets waiting uploads through and waits until the transfer has ended.</summary>
             public void Dispose()
             {
                 Offen.Set();
+                MainLoop.RunUntil(() => !KontrolleTransferHelper.GetInstance().Transfering, TimeSpan.FromSeconds(20));
                 listener.Stop();
             }
         }
 
-        /// <summary>Rates the Kontrolle completely (a Mangel with note and photo in 1.1, the other Rubriken closed) and opens its Zusammenfassung.</summary>
+        /// <summary>Stores the rating as the rating page does (all Rubriken closed, 1.1.001 a Mangel with note and photo) and opens the Zusammenfassung.</summary>
         private Telefon ZusammenfassungEinerBewertetenKontrolle()
         {
             var telefon = Baustelle.KontrolleZumBewerten(server);
-            telefon.Do("tap 1", "toggle 1.1", "toggle 1.2", "tap 1.3", "type noteEditor Schranke fehlt", "tap fotoToolbarItem", "back", Abschliessen,
-                "tap 2", Abschliessen, "tap 3", Abschliessen, "back", "tap zusammenfassungToolbarItem");
+            RubrikenAbschliessen();
+            var mangel = new Datenbank<KontrolleKriteriumModel>().Laden(false).OrderBy(k => k.ID).First();
+            (mangel.PruefFlag, mangel.MaengelFlag, mangel.MaengelDatum, mangel.Note) = (1, 1, DateTime.Now, "Schranke fehlt");
+            new Datenbank<KontrolleKriteriumModel>().Update(mangel);
+            var foto = new KontrolleKriteriumNoteFileModel { KontrolleKriteriumID = mangel.ID, File = Path.Combine(telefon.Dokumente, mangel.ID + "_foto.jpg") };
+            File.WriteAllBytes(foto.File, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            new Datenbank<KontrolleKriteriumNoteFileModel>().Hinzufuegen(foto);
+            telefon.Do("back", "tap zusammenfassungToolbarItem");
             return telefon;
+        }
+
+        private static void RubrikenAbschliessen()
+        {
+            foreach (var rubrik in new Datenbank<KontrolleRubrikModel>().Laden(false))
+            {
+                rubrik.PruefFlag = 1;
+                new Datenbank<KontrolleRubrikModel>().Update(rubrik);
+            }
         }
 
         private static string Unterschreiben(Telefon telefon, string wer)
@@ -151,8 +167,7 @@ namespace LanroRen.Tests.Jobs
                 Assert.Equal(("TRANSFERRED", 1), (kontrolle.Status, kontrolle.AnzahlMaengel));
                 Assert.Equal("TRANSFERRED", (string)Meta(kontrolle.PageAddress)["Status"]);
                 var ordner = Path.Combine(server.DataFolder, "kontrollen", kontrolle.PageAddress);
-                var foto = Path.GetFileName(Directory.GetFiles(telefon.Dokumente, "*.jpg").Single());
-                Assert.All(new[] { "Unterschrift_QS.png", "Unterschrift_AV.png", Path.Combine("Bilder", foto) }, d => Assert.True(File.Exists(Path.Combine(ordner, d)), d));
+                Assert.All(new[] { "Unterschrift_QS.png", "Unterschrift_AV.png", Path.Combine("Bilder", "1_foto.jpg") }, d => Assert.True(File.Exists(Path.Combine(ordner, d)), d));
                 Assert.Contains("Schranke fehlt", File.ReadAllText(Path.Combine(ordner, "kontrolle.json")));
                 Assert.Contains("Schranke fehlt", new Datenbank<LocalBackupModel>().Laden(false).Single().Json);
                 Assert.DoesNotContain(server.Server.Store.Sicherungen(benutzer), s => (string)s["KontrolleSicherungID"] == sicherungID);
@@ -169,7 +184,8 @@ namespace LanroRen.Tests.Jobs
                 var screen = telefon.Do("back", "tap zusammenfassungToolbarItem", "tap Übertragen", "tap okButton");
                 Assert.Contains("--- Alert: Warnung: Bitte schließen Sie erst alle Rubriken in dieser Kontrolle ab!", screen);
 
-                telefon.Do("answer OK", "back", "tap kontrolleButton", "tap 1", Abschliessen, "tap 2", Abschliessen, "tap 3", Abschliessen, "back");
+                telefon.Do("answer OK", "back");
+                RubrikenAbschliessen();
                 screen = telefon.Do("tap zusammenfassungToolbarItem", "tap Übertragen", "tap okButton");
                 Assert.Contains("--- Alert: Warnung: Bitte unterschreiben Sie die Kontrolle zuerst!", screen);
 
@@ -182,7 +198,7 @@ namespace LanroRen.Tests.Jobs
         }
 
         [Fact]
-        public void J12_AbgebrochenenUebertragungEndetAlsNeuUndDerServerErfaehrtEs()
+        public void J12_AbgebrocheneUebertragungEndetAlsNeuUndDerServerErfaehrtEs()
         {
             using (var netz = new Funkloch(server.Url))
             using (var telefon = ZusammenfassungEinerBewertetenKontrolle())

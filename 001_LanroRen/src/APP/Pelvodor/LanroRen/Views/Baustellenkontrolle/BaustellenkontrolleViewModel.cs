@@ -296,7 +296,7 @@ namespace LanroRen.Views.Baustellenkontrolle
         {
             try
             {
-                var groups = Baustellenkontrollen.Where(x => x.Any(b => b.ID == e.KontrolleID)).ToList();
+                var groups = instance.Baustellenkontrollen.Where(x => x.Any(b => b.ID == e.KontrolleID)).ToList();
                 foreach (var group in groups)
                 {
                     foreach (var item in group.Where(b => b.ID == e.KontrolleID))
@@ -315,7 +315,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                             dbKontrolle.Query<KontrolleModel>("UPDATE KontrolleModel SET Uebertragungsstatus=?, TransferStateInPersent=? WHERE ID=?", item.Uebertragungsstatus, e.TransferStateInPersent, e.KontrolleID);
                         });
 
-                        Reload(e.Kontrolle);
+                        instance.Reload(e.Kontrolle);
                     }
                 }
             }
