@@ -53,7 +53,7 @@ namespace LanroRen.Tests.Jobs
             {
                 telefon.AnmeldenUndLaden(server);
                 telefon.Neustart();
-                var screen = telefon.Phone.Screen();
+                var screen = telefon.WarteAuf("Paul Prüfer");
                 Assert.Contains("(BaustellenkontrolleView) ===", screen);
                 Assert.Contains("Paul Prüfer", screen);
                 Assert.Contains("Aktualisiert:", screen);
@@ -72,7 +72,8 @@ namespace LanroRen.Tests.Jobs
                 telefon.Do("tap init_button");
                 Assert.True(MainLoop.RunUntil(() => LetzteAktualisierung() != vorher, TimeSpan.FromSeconds(30)));
                 Assert.Equal(3, new Datenbank<FirmaModel>().Laden(false).Count());
-                Assert.Contains(LanroRen.Utilites.KontrolleTransferHelper.GetLastUpdateDateInfoString(), telefon.Phone.Screen());
+                var datum = LanroRen.Utilites.KontrolleTransferHelper.GetLastUpdateDateInfoString();
+                Assert.Contains(datum, telefon.WarteAuf(datum));
             }
         }
 
@@ -108,7 +109,7 @@ namespace LanroRen.Tests.Jobs
 
                 telefon.Neustart();
 
-                var screen = telefon.Phone.Screen();
+                var screen = telefon.WarteAuf("2026-00002");
                 Assert.DoesNotContain("2026-00001", screen);
                 Assert.Contains("2026-00002", screen);
                 Assert.Equal(new[] { neu.ID, offen.ID }, new Datenbank<KontrolleModel>().Laden(false).Select(k => k.ID).OrderBy(i => i));
