@@ -75,6 +75,7 @@ namespace LanroRen.Tests.Jobs
             try
             {
                 telefon.Do(befehle);
+                MainLoop.RunUntil(() => text.Length > 0, TimeSpan.FromSeconds(10));
             }
             finally
             {
