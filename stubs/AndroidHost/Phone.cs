@@ -108,7 +108,7 @@ namespace AndroidHost
                     Tap(Usable(Find(Arg(words, 1))));
                     break;
                 case "type":
-                    TypeInto(Usable(Find(Arg(words, 1), t => t is Entry || t is Editor || t is SearchBar || t is EntryCell)), string.Join(" ", words.Skip(2)));
+                    TypeInto(Usable(Find(Arg(words, 1), t => t is InputView || t is SearchBar || t is EntryCell)), string.Join(" ", words.Skip(2)));
                     break;
                 case "toggle":
                     Toggle(Usable(Find(Arg(words, 1), t => t is Switch || t is SwitchCell)));
@@ -163,7 +163,7 @@ namespace AndroidHost
 
         private static bool IsControl(object thing)
         {
-            return thing is Button || thing is Switch || thing is Entry || thing is Editor || thing is SearchBar || thing is Picker
+            return thing is Button || thing is Switch || thing is InputView || thing is SearchBar || thing is Picker
                 || thing is DatePicker || thing is Slider || thing is SignaturePadView;
         }
 
@@ -209,13 +209,9 @@ namespace AndroidHost
         {
             switch (target)
             {
-                case Entry entry:
-                    entry.Text = text;
-                    entry.SendCompleted();
-                    break;
-                case Editor editor:
-                    editor.Text = text;
-                    editor.SendCompleted();
+                case InputView input:
+                    input.Text = text;
+                    input.SendCompleted();
                     break;
                 case SearchBar search:
                     search.Text = text;

@@ -164,11 +164,7 @@ namespace Xamarin.Forms
                 return;
             }
             base.OnTapped();
-            var command = Command;
-            if (command != null && command.CanExecute(CommandParameter))
-            {
-                command.Execute(CommandParameter);
-            }
+            Command.ExecuteIfPossible(CommandParameter);
         }
     }
 
@@ -253,7 +249,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public abstract class TableSectionBase<T> : TableSectionBase, IList<T>, IList, INotifyCollectionChanged where T : BindableObject
+    public abstract class TableSectionBase<T> : TableSectionBase, IList<T>, INotifyCollectionChanged where T : BindableObject
     {
         private readonly ObservableCollection<T> children = new ObservableCollection<T>();
 
@@ -306,40 +302,6 @@ namespace Xamarin.Forms
         public IEnumerator<T> GetEnumerator() => children.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        bool IList.IsFixedSize => false;
-
-        bool ICollection.IsSynchronized => false;
-
-        object ICollection.SyncRoot => this;
-
-        object IList.this[int index]
-        {
-            get => this[index];
-            set => this[index] = (T)value;
-        }
-
-        int IList.Add(object value)
-        {
-            Add((T)value);
-            return Count - 1;
-        }
-
-        bool IList.Contains(object value) => value is T t && Contains(t);
-
-        int IList.IndexOf(object value) => value is T t ? IndexOf(t) : -1;
-
-        void IList.Insert(int index, object value) => Insert(index, (T)value);
-
-        void IList.Remove(object value)
-        {
-            if (value is T t)
-            {
-                Remove(t);
-            }
-        }
-
-        void ICollection.CopyTo(Array array, int index) => ((ICollection)children).CopyTo(array, index);
     }
 
     public sealed class TableSection : TableSectionBase<Cell>

@@ -122,12 +122,7 @@ namespace Xamarin.Forms
             {
                 return;
             }
-            var command = Command;
-            var parameter = CommandParameter;
-            if (command != null && command.CanExecute(parameter))
-            {
-                command.Execute(parameter);
-            }
+            Command.ExecuteIfPossible(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -135,6 +130,15 @@ namespace Xamarin.Forms
     public class InputView : View
     {
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard), typeof(Keyboard), typeof(InputView), Keyboard.Default);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), default(string), BindingMode.TwoWay,
+            propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
+        public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(InputView), default(string));
+        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(InputView), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(InputView), 14d);
+
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+
+        public event EventHandler Completed;
 
         public Keyboard Keyboard
         {
@@ -142,129 +146,60 @@ namespace Xamarin.Forms
             set => SetValue(KeyboardProperty, value);
         }
 
-        internal static void RaiseTextChanged(BindableObject bindable, object oldValue, object newValue)
+        public string Text
         {
-            var args = new TextChangedEventArgs((string)oldValue, (string)newValue);
-            switch (bindable)
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
+        }
+
+        public string Placeholder
+        {
+            get => (string)GetValue(PlaceholderProperty);
+            set => SetValue(PlaceholderProperty, value);
+        }
+
+        public Color TextColor
+        {
+            get => (Color)GetValue(TextColorProperty);
+            set => SetValue(TextColorProperty, value);
+        }
+
+        public double FontSize
+        {
+            get => (double)GetValue(FontSizeProperty);
+            set => SetValue(FontSizeProperty, value);
+        }
+
+        /// <summary>The user finishes typing (Return in an entry, leaving an editor).</summary>
+        public void SendCompleted()
+        {
+            if (IsEnabled)
             {
-                case Entry entry:
-                    entry.OnTextChanged(args);
-                    break;
-                case Editor editor:
-                    editor.OnTextChanged(args);
-                    break;
+                Completed?.Invoke(this, EventArgs.Empty);
             }
         }
     }
 
     public class Entry : InputView
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Entry), default(string), BindingMode.TwoWay,
-            propertyChanged: RaiseTextChanged);
-        public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Entry), default(string));
         public static readonly BindableProperty IsPasswordProperty = BindableProperty.Create(nameof(IsPassword), typeof(bool), typeof(Entry), false);
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Entry), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Entry), 14d);
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
-
-        public event EventHandler Completed;
-
-        public string Text
-        {
-            get => (string)GetValue(TextProperty);
-            set => SetValue(TextProperty, value);
-        }
-
-        public string Placeholder
-        {
-            get => (string)GetValue(PlaceholderProperty);
-            set => SetValue(PlaceholderProperty, value);
-        }
 
         public bool IsPassword
         {
             get => (bool)GetValue(IsPasswordProperty);
             set => SetValue(IsPasswordProperty, value);
         }
-
-        public Color TextColor
-        {
-            get => (Color)GetValue(TextColorProperty);
-            set => SetValue(TextColorProperty, value);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
-
-        /// <summary>The user presses Return after typing.</summary>
-        public void SendCompleted()
-        {
-            if (IsEnabled)
-            {
-                Completed?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        internal void OnTextChanged(TextChangedEventArgs args) => TextChanged?.Invoke(this, args);
     }
 
     public class Editor : InputView
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Editor), default(string), BindingMode.TwoWay,
-            propertyChanged: RaiseTextChanged);
-        public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(Editor), default(string));
-        public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(Editor), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = BindableProperty.Create(nameof(FontSize), typeof(double), typeof(Editor), 14d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(Editor), FontAttributes.None);
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
-
-        public event EventHandler Completed;
-
-        public string Text
-        {
-            get => (string)GetValue(TextProperty);
-            set => SetValue(TextProperty, value);
-        }
-
-        public string Placeholder
-        {
-            get => (string)GetValue(PlaceholderProperty);
-            set => SetValue(PlaceholderProperty, value);
-        }
-
-        public Color TextColor
-        {
-            get => (Color)GetValue(TextColorProperty);
-            set => SetValue(TextColorProperty, value);
-        }
-
-        public double FontSize
-        {
-            get => (double)GetValue(FontSizeProperty);
-            set => SetValue(FontSizeProperty, value);
-        }
 
         public FontAttributes FontAttributes
         {
             get => (FontAttributes)GetValue(FontAttributesProperty);
             set => SetValue(FontAttributesProperty, value);
         }
-
-        /// <summary>The user leaves the editor after typing.</summary>
-        public void SendCompleted()
-        {
-            if (IsEnabled)
-            {
-                Completed?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        internal void OnTextChanged(TextChangedEventArgs args) => TextChanged?.Invoke(this, args);
     }
 
     public class SearchBar : View

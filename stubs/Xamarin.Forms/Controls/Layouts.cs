@@ -138,7 +138,7 @@ namespace Xamarin.Forms
 
         public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
-        private sealed class GridList : IGridList<View>, IList
+        private sealed class GridList : IGridList<View>
         {
             private readonly Grid grid;
             private readonly IList<View> inner;
@@ -201,46 +201,6 @@ namespace Xamarin.Forms
             public void RemoveAt(int index) => inner.RemoveAt(index);
 
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-            bool IList.IsFixedSize => false;
-
-            bool ICollection.IsSynchronized => false;
-
-            object ICollection.SyncRoot => this;
-
-            object IList.this[int index]
-            {
-                get => this[index];
-                set => this[index] = (View)value;
-            }
-
-            int IList.Add(object value)
-            {
-                Add((View)value);
-                return Count - 1;
-            }
-
-            bool IList.Contains(object value) => value is View v && Contains(v);
-
-            int IList.IndexOf(object value) => value is View v ? IndexOf(v) : -1;
-
-            void IList.Insert(int index, object value) => Insert(index, (View)value);
-
-            void IList.Remove(object value)
-            {
-                if (value is View v)
-                {
-                    Remove(v);
-                }
-            }
-
-            void ICollection.CopyTo(Array array, int index)
-            {
-                foreach (var view in inner)
-                {
-                    array.SetValue(view, index++);
-                }
-            }
         }
     }
 

@@ -58,12 +58,7 @@ namespace Xamarin.Forms
             {
                 return;
             }
-            var command = Command;
-            var parameter = CommandParameter;
-            if (command != null && command.CanExecute(parameter))
-            {
-                command.Execute(parameter);
-            }
+            Command.ExecuteIfPossible(CommandParameter);
             OnClicked();
         }
 
@@ -128,12 +123,8 @@ namespace Xamarin.Forms
         /// <summary>The user taps the view that carries this recognizer.</summary>
         public void SendTapped(View sender)
         {
-            var command = Command;
             var parameter = CommandParameter;
-            if (command != null && command.CanExecute(parameter))
-            {
-                command.Execute(parameter);
-            }
+            Command.ExecuteIfPossible(parameter);
             Tapped?.Invoke(sender, new TappedEventArgs(parameter));
         }
     }

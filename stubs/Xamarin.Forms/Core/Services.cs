@@ -276,6 +276,18 @@ namespace Xamarin.Forms
         public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
+    internal static class CommandExtensions
+    {
+        /// <summary>What a control does with its Command when the user acts: runs it if it can run.</summary>
+        internal static void ExecuteIfPossible(this ICommand command, object parameter)
+        {
+            if (command != null && command.CanExecute(parameter))
+            {
+                command.Execute(parameter);
+            }
+        }
+    }
+
     public sealed class Command<T> : Command
     {
         public Command(Action<T> execute) : base(o =>

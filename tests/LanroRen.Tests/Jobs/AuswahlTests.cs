@@ -14,12 +14,7 @@ namespace LanroRen.Tests.Jobs
 
         private Telefon MitNeuerKontrolle()
         {
-            var telefon = new Telefon();
-            telefon.AnmeldenUndLaden(server);
-            telefon.Do("tap addKontrolleButton");
-            telefon.WarteAuf("(BaustellenDetailsView)");
-            telefon.Do("tap Baustellenart", "tap Kabelverlegung");
-            return telefon;
+            return Telefon.MitNeuerKontrolle(server, "tap Baustellenart", "tap Kabelverlegung");
         }
 
         [Fact]

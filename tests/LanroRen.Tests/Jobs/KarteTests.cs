@@ -23,11 +23,7 @@ namespace LanroRen.Tests.Jobs
         /// <summary>Logs in, creates a Kontrolle of the Auftraggeber named (its Firma chosen by itself) and opens the map at the phone's position.</summary>
         private Telefon MitKarte(params string[] auftraggeberWaehlen)
         {
-            var telefon = new Telefon();
-            telefon.AnmeldenUndLaden(server);
-            telefon.Do("tap addKontrolleButton");
-            telefon.WarteAuf("(BaustellenDetailsView)");
-            telefon.Do(auftraggeberWaehlen);
+            var telefon = Telefon.MitNeuerKontrolle(server, auftraggeberWaehlen);
             telefon.Do("tap Baustellenart", "tap Kabelverlegung", "tap adresseButton");
             Assert.Contains("Ort: Holländische Straße 86,34127 Kassel", telefon.WarteAuf("Ort:"));
             return telefon;

@@ -20,22 +20,14 @@ namespace LanroRen.Tests.Jobs
         /// <summary>Logs in and creates a Kontrolle of the default Auftraggeber; Kabelverlegung has one active Firma, which is chosen by itself.</summary>
         private Telefon MitNeuerKontrolle()
         {
-            var telefon = new Telefon();
-            telefon.AnmeldenUndLaden(server);
-            telefon.Do("tap addKontrolleButton");
-            telefon.WarteAuf("(BaustellenDetailsView)");
-            telefon.Do("tap Baustellenart", "tap Kabelverlegung");
-            return telefon;
+            return Telefon.MitNeuerKontrolle(server, "tap Baustellenart", "tap Kabelverlegung");
         }
 
         [Fact]
         public void NewKontrolleWithPickersIsKeptAndListedAsOpen()
         {
-            using (var telefon = new Telefon())
+            using (var telefon = Telefon.MitNeuerKontrolle(server))
             {
-                telefon.AnmeldenUndLaden(server);
-                telefon.Do("tap addKontrolleButton");
-                telefon.WarteAuf("(BaustellenDetailsView)");
                 var screen = telefon.Do("tap Baustellenart");
                 Assert.Contains("(AuswahlView)", screen);
                 Assert.Contains("Rohrleitungsbau", screen);

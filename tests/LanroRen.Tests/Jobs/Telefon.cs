@@ -84,6 +84,17 @@ namespace LanroRen.Tests.Jobs
             return WarteAuf("Paul Prüfer");
         }
 
+        /// <summary>A phone that logged in and opened a new Kontrolle with "+", then ran the commands.</summary>
+        public static Telefon MitNeuerKontrolle(QSServiceFixture server, params string[] befehle)
+        {
+            var telefon = new Telefon();
+            telefon.AnmeldenUndLaden(server);
+            telefon.Do("tap addKontrolleButton");
+            telefon.WarteAuf("(BaustellenDetailsView)");
+            telefon.Do(befehle);
+            return telefon;
+        }
+
         public void Dispose()
         {
             Phone.Quit();
