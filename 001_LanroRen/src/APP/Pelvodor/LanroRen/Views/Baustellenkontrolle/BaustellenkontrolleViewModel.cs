@@ -666,12 +666,6 @@ namespace LanroRen.Views.Baustellenkontrolle
                 {
                     if (await KontrolleTransferHelper.CheckConnectivity())
                     {
-                        if (!await KontrolleTransferHelper.CheckLoginState(service, ipsc))
-                        {
-                            Processing = false;
-                            await Application.Current.MainPage.Navigation.PushAsync(new UpdatePasswordPage(true));
-                            return;
-                        }
                         Initialization.Instance.ClearUserData(false);
                         this.Reload(null);
                         await Task.Delay(1);
