@@ -64,7 +64,7 @@ namespace LanroRen.Helpers
                             TranslationModule.GetInstance().Translate("LanroRen.ThankYou", "Danke schön!"));
                     }
 
-                    return result.Compatibility;
+                    return !result.Update && result.Compatibility;
                 }
 
                 return false;

@@ -122,7 +122,7 @@ namespace Rg.Plugins.Popup.Services
             {
                 if (stack.Contains(page))
                 {
-                    throw new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again");
+                    throw new InvalidOperationException("This popup is already on the popup stack.");
                 }
                 stack.Add(page);
             }
@@ -143,7 +143,7 @@ namespace Rg.Plugins.Popup.Services
             }
             if (top == null)
             {
-                throw new IndexOutOfRangeException("There is not page in PopupStack");
+                throw new IndexOutOfRangeException("The popup stack is empty.");
             }
             return RemovePageAsync(top, animate);
         }
@@ -155,7 +155,7 @@ namespace Rg.Plugins.Popup.Services
             {
                 if (stack.Count == 0)
                 {
-                    throw new IndexOutOfRangeException("There is not page in PopupStack");
+                    throw new IndexOutOfRangeException("The popup stack is empty.");
                 }
                 pages = stack.AsEnumerable().Reverse().ToList();
             }
@@ -175,7 +175,7 @@ namespace Rg.Plugins.Popup.Services
             {
                 if (!stack.Remove(page))
                 {
-                    throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
+                    throw new InvalidOperationException("This popup is not on the popup stack.");
                 }
             }
             page.SendDisappearing();

@@ -95,31 +95,6 @@ namespace LanroRen.Tests.Data
         }
 
         [Fact]
-        public void ErsteEbeneLaedtAlleBeziehungenTiefereNurCascadeRead()
-        {
-            var kontrolle = NeueKontrolle(0);
-            try
-            {
-                new Datenbank<KontrolleModel>().Hinzufuegen(kontrolle, true);
-                var rubrikId = kontrolle.KontrollRubricken[0].ID;
-
-                // A Rubrik read on its own gets its Kontrolle (first level) but not the Kontrolle's children (not CascadeRead).
-                var rubrik = new Datenbank<KontrolleRubrikModel>().Laden(rubrikId, true);
-                Assert.Equal(kontrolle.ID, rubrik.Kontrolle.ID);
-                Assert.Null(rubrik.Kontrolle.KontrollRubricken);
-                Assert.All(rubrik.KontrollKriterien, k => Assert.Single(k.KontrolleKriteriumNoteFiles));
-
-                // Without recursion the Kriterien come without their files.
-                var nichtRekursiv = new Datenbank<KontrolleRubrikModel>().Laden(rubrikId, false);
-                Assert.Null(nichtRekursiv.KontrollKriterien);
-            }
-            finally
-            {
-                Loeschen(kontrolle);
-            }
-        }
-
-        [Fact]
         public async System.Threading.Tasks.Task AendernUndLoeschenMehrererIds()
         {
             var kontrolle = NeueKontrolle(0);

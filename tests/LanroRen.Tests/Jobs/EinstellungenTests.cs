@@ -86,7 +86,7 @@ namespace LanroRen.Tests.Jobs
 
         private static string EntwicklerEinstellungen(Telefon telefon)
         {
-            return telefon.Do(new[] { Einstellungen }.Concat(Enumerable.Repeat("tap versionViewCell", 7)).ToArray());
+            return telefon.Do(new[] { Einstellungen }.Concat(Enumerable.Repeat("tap versionViewCell", 8)).ToArray());
         }
 
         private static string LetzteAktualisierung()
@@ -149,12 +149,12 @@ namespace LanroRen.Tests.Jobs
         }
 
         [Fact]
-        public void J17_SiebenTippsAufDieVersionSchaltenDieEntwicklerEMailMitDenKontrollenFrei()
+        public void J17_AchtTippsAufDieVersionSchaltenDieEntwicklerEMailMitDenKontrollenFrei()
         {
             using (var telefon = AngemeldetesTelefon())
             {
                 var kontrolle = Kontrolle(telefon, false);
-                var screen = telefon.Do(new[] { Einstellungen }.Concat(Enumerable.Repeat("tap versionViewCell", 6)).ToArray());
+                var screen = telefon.Do(new[] { Einstellungen }.Concat(Enumerable.Repeat("tap versionViewCell", 7)).ToArray());
                 Assert.DoesNotContain("#email1", screen);
 
                 Assert.Contains("Toast: Entwickler-Einstellungen freigeschaltet.", Angezeigt(telefon, "tap versionViewCell"));

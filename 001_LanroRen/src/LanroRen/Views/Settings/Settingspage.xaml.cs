@@ -80,7 +80,6 @@ namespace LanroRen.Views.Settings
                 });
             }
 
-            tapCount++;
             if (tapCount == 7)
             {
                 versionViewCell.IsEnabled = false;
@@ -98,6 +97,7 @@ namespace LanroRen.Views.Settings
 
                 DependencyService.Get<Utilites.MessageService.Interfaces.IMessageService>().LongAlert(TranslationModule.GetInstance().Translate("LanroRen.NoteDebugSettingsEnabled", "Entwickler-Einstellungen freigeschaltet."));
             }
+            tapCount++;
         }
     }
 }

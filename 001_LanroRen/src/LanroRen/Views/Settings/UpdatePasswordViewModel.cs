@@ -31,7 +31,7 @@ namespace LanroRen.Views.Settings
             get => userInputPw;
             set
             {
-                SetzeEigenschaft(ref userInputPw, value, nameof(Password));
+                SetzeEigenschaft(ref userInputPw, value, TranslationModule.GetInstance().Translate("LanroRen.Password", "Password"));
                 OnPropertyChanged("IsAuthInformationValid"); ;
             }
         }

@@ -66,7 +66,7 @@ namespace LanroRen.Views.Settings {
                 return userInputPwOld;
             }
             set {
-                SetzeEigenschaft (ref userInputPwOld, value, nameof (PwOld));
+                SetzeEigenschaft (ref userInputPwOld, value, TranslationModule.GetInstance ().Translate ("LanroRen.PwOld", "Passwort alt"));
                 OnPropertyChanged ("IsAuthInformationValid");
             }
         }
@@ -76,7 +76,7 @@ namespace LanroRen.Views.Settings {
                 return userInputPwNew1;
             }
             set {
-                SetzeEigenschaft (ref userInputPwNew1, value, nameof (PwNew1));
+                SetzeEigenschaft (ref userInputPwNew1, value, TranslationModule.GetInstance ().Translate ("LanroRen.PwNew1", "Passwort neu"));
                 OnPropertyChanged ("IsAuthInformationValid");
             }
         }
@@ -86,7 +86,7 @@ namespace LanroRen.Views.Settings {
                 return userInputPwNew2;
             }
             set {
-                SetzeEigenschaft (ref userInputPwNew2, value, nameof (PwNew2));
+                SetzeEigenschaft (ref userInputPwNew2, value, TranslationModule.GetInstance ().Translate ("LanroRen.PwNew2", "Passwort neu"));
                 OnPropertyChanged ("IsAuthInformationValid");
             }
         }

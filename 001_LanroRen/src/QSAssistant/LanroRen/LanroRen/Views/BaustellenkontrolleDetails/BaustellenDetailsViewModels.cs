@@ -128,28 +128,12 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
                     }
                 }
 
-                // nur leeren, was die Vorauswahl (einziger Eintrag einer Liste) nicht schon gesetzt hat
-                if (BaustellenartAuswahlItem == null)
-                {
-                    BaustellenartAuswahlItem = new BaustellenArtModel();
-                }
-                if (FirmaAuswahlItem == null)
-                {
-                    FirmaAuswahlItem = new FirmaModel();
-                }
-                if (AnsprechpartnerAuftraggeberAuswahlItems == null)
-                {
-                    AnsprechpartnerAuftraggeberAuswahlItems = new List<AnsprechpartnerModel>();
-                    AnsprechpartnerAuftraggeberAuswahlItem = string.Empty;
-                }
-                if (KontrollartenAuswahlItem == null)
-                {
-                    KontrollartenAuswahlItem = new KontrollArtModel();
-                }
-                if (VerrechnungspositionAuswahlItem == null)
-                {
-                    VerrechnungspositionAuswahlItem = new VerrechnungsPositionModel();
-                }
+                BaustellenartAuswahlItem = new BaustellenArtModel();
+                FirmaAuswahlItem = new FirmaModel();
+                AnsprechpartnerAuftraggeberAuswahlItems = new List<AnsprechpartnerModel>();
+                AnsprechpartnerAuftraggeberAuswahlItem = string.Empty;
+                KontrollartenAuswahlItem = new KontrollArtModel();
+                VerrechnungspositionAuswahlItem = new VerrechnungsPositionModel();
             }
             else
             {
