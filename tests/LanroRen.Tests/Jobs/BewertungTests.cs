@@ -69,6 +69,10 @@ namespace LanroRen.Tests.Jobs
                 Assert.Contains("2. rubrik_green.png | 1.2. Beschilderung", screen);
                 Assert.Contains("3. rubrik_yellow.png | 3.1. Unterlagen vor Ort", screen);
 
+                // a Mangel after reopening shows the Rubrik open again, so that one toggle closes it
+                Assert.Matches(@"Rubrik abgearbeitet\s+Switch: off", telefon.Do("tap 2", "toggle 1.2"));
+                Assert.Contains("2. rubrik_red.png | 1.2. Beschilderung", telefon.Do(Abschliessen));
+
                 var mangel = ErstesKriterium();
                 Assert.Equal((1, 1), (mangel.PruefFlag, mangel.MaengelFlag));
                 Assert.NotNull(mangel.MaengelDatum);

@@ -169,7 +169,9 @@ namespace LanroRen.Tests.Jobs
                 var ordner = Path.Combine(server.DataFolder, "kontrollen", kontrolle.PageAddress);
                 Assert.All(new[] { "Unterschrift_QS.png", "Unterschrift_AV.png", Path.Combine("Bilder", "1_foto.jpg") }, d => Assert.True(File.Exists(Path.Combine(ordner, d)), d));
                 Assert.Contains("Schranke fehlt", File.ReadAllText(Path.Combine(ordner, "kontrolle.json")));
-                Assert.Contains("Schranke fehlt", new Datenbank<LocalBackupModel>().Laden(false).Single().Json);
+                var lokaleSicherung = new Datenbank<LocalBackupModel>().Laden(false).Single().Json;
+                Assert.Contains("Schranke fehlt", lokaleSicherung);
+                Assert.Contains(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }), lokaleSicherung);
                 Assert.DoesNotContain(server.Server.Store.Sicherungen(benutzer), s => (string)s["KontrolleSicherungID"] == sicherungID);
             }
         }

@@ -943,9 +943,10 @@ namespace LanroRen.Utilites
                     {
                         foreach (var k in r.KontrollKriterien)
                         {
-                            if (k.KontrolleKriteriumNoteFiles != null)
+                            var noteFiles = k.KontrolleKriteriumNoteFiles ?? new Datenbank<KontrolleKriteriumNoteFileModel>().Laden(nf => nf.KontrolleKriteriumID == k.ID).ToList();
+                            if (noteFiles != null)
                             {
-                                foreach (var p in k.KontrolleKriteriumNoteFiles)
+                                foreach (var p in noteFiles)
                                 {
                                     if (!String.IsNullOrWhiteSpace(p.File))
                                     {

@@ -119,7 +119,6 @@ namespace LanroRen.Views.Kontrolle
             get { return KonrolleRubrikModel.PruefFlag==1; }
             set
             {
-                SetzeEigenschaft(ref _rubrikFinishedFlag, value);
                 var intValue = (short)(value ? 1 : 0);
                 if (KonrolleRubrikModel.PruefFlag != intValue)
                 {
@@ -128,6 +127,7 @@ namespace LanroRen.Views.Kontrolle
                     if (Changed != null)
                         Changed(this, new EventArgs());
                 }
+                SetzeEigenschaft(ref _rubrikFinishedFlag, value);
                 RecalculateStatus();
             }
         }
@@ -146,6 +146,7 @@ namespace LanroRen.Views.Kontrolle
             KriteriumList = new ObservableCollection<KriteriumViewModel>();
             Processing = true;
             InterneBemerkung = KonrolleRubrikModel.interneBemerkung;
+            _rubrikFinishedFlag = KonrolleRubrikModel.PruefFlag == 1;
             _Kontrolle = kontrolle;
         }
 
