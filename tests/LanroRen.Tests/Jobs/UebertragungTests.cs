@@ -21,6 +21,9 @@ namespace LanroRen.Tests.Jobs
     [Collection("QSService")]
     public class UebertragungTests
     {
+        /// <summary>The bytes of the photo on the Mangel.</summary>
+        private static readonly byte[] Foto = { 0xFF, 0xD8, 0xFF, 0xD9 };
+
         private readonly QSServiceFixture server;
 
         private readonly QSService.Benutzer benutzer;
@@ -88,7 +91,7 @@ namespace LanroRen.Tests.Jobs
             (mangel.PruefFlag, mangel.MaengelFlag, mangel.MaengelDatum, mangel.Note) = (1, 1, DateTime.Now, "Schranke fehlt");
             new Datenbank<KontrolleKriteriumModel>().Update(mangel);
             var foto = new KontrolleKriteriumNoteFileModel { KontrolleKriteriumID = mangel.ID, File = Path.Combine(telefon.Dokumente, mangel.ID + "_foto.jpg") };
-            File.WriteAllBytes(foto.File, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            File.WriteAllBytes(foto.File, Foto);
             new Datenbank<KontrolleKriteriumNoteFileModel>().Hinzufuegen(foto);
             telefon.Do("back", "tap zusammenfassungToolbarItem");
             return telefon;
@@ -171,7 +174,7 @@ namespace LanroRen.Tests.Jobs
                 Assert.Contains("Schranke fehlt", File.ReadAllText(Path.Combine(ordner, "kontrolle.json")));
                 var lokaleSicherung = new Datenbank<LocalBackupModel>().Laden(false).Single().Json;
                 Assert.Contains("Schranke fehlt", lokaleSicherung);
-                Assert.Contains(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }), lokaleSicherung);
+                Assert.Contains(Convert.ToBase64String(Foto), lokaleSicherung);
                 Assert.DoesNotContain(server.Server.Store.Sicherungen(benutzer), s => (string)s["KontrolleSicherungID"] == sicherungID);
             }
         }
