@@ -108,6 +108,13 @@ namespace LanroRen.Tests.Jobs
                 var sicherung = server.Server.Store.Sicherungen(benutzer).Single(s => (string)s["KontrolleSicherungID"] == sicherungID);
                 var inhalt = Encoding.UTF8.GetString(Convert.FromBase64String((string)sicherung["Content"]));
                 Assert.Contains("Schranke fehlt", inhalt);
+
+                var neuer = new Datenbank<KontrolleModel>().Laden(offen.ID);
+                neuer.SicherungZeitstempel = neuer.SicherungZeitstempel.Value.AddMinutes(1);
+                new Datenbank<KontrolleModel>().Update(neuer);
+                alt.Do("answer OK", "tap restore_button");
+                alt.WarteAuf("--- Alert");
+                Assert.Equal(2, new Datenbank<KontrolleModel>().Laden(false).Count());
                 altesGeraet = alt.Ordner;
             }
             Directory.Delete(altesGeraet, true);
@@ -262,15 +269,16 @@ namespace LanroRen.Tests.Jobs
         {
             using (var telefon = AngemeldetesTelefon())
             {
-                telefon.Do(Einstellungen, "type \"Übertragene Kontrollen\" 7", "type Server-URL http://127.0.0.1:9/", "slide 7.1 40", "slide 9.1 50", "tap Speichern");
+                telefon.Do(Einstellungen, "type \"Übertragene Kontrollen\" 7", "type Server-URL http://127.0.0.1:9/", "type Benutzername zweiter@lanroren.example", "slide 7.1 40", "slide 9.1 50", "tap Speichern");
                 Kontrolle(telefon, true, 8);
                 Kontrolle(telefon, false);
                 telefon.Neustart();
 
                 Assert.Single(new Datenbank<KontrolleModel>().Laden(false));
-                var screen = telefon.Do(Einstellungen);
+                var screen = telefon.Do("tap zweiter@lanroren.example");
                 Assert.Contains("2.1 Entry []: \"7\"", screen);
                 Assert.Contains("4.1 Entry []: \"http://127.0.0.1:9/\"", screen);
+                Assert.Contains("5.1 Entry []: \"zweiter@lanroren.example\"", screen);
                 Assert.Contains("7.1 Slider: 40", screen);
                 Assert.Contains("9.1 Slider: 50", screen);
 

@@ -330,6 +330,11 @@ namespace LanroRen.Utilites
                                     {
                                         System.Diagnostics.Debug.WriteLine("ERROR sending imagefile " + excep.Message + ". Retry #" + retryCountFileSending.ToString());
                                         filesendingsuccess = false;
+                                        cancelationRequest = CheckForCancelationRequestByInspection(kontrolle);
+                                        if (retryCountFileSending >= 6)
+                                        {
+                                            throw;
+                                        }
 
                                         await Task.Delay(1000);
                                     }
@@ -822,6 +827,10 @@ namespace LanroRen.Utilites
                 var reason = await result.Content.ReadAsStringAsync();
             }
 
+            if (!bckCheckResult.CheckIsOK)
+            {
+                throw new HttpRequestException(bckCheckResult.Message);
+            }
             return kontrollePageAddress;
         }
 
@@ -834,6 +843,7 @@ namespace LanroRen.Utilites
         public static async Task<bool> DoBackup(string pVersion, InfoPortalServiceConsumer ipsc, bool silent)
         {
             var _doingBackup = true;
+            var backupErfolgreich = false;
 
             try
             {
@@ -896,7 +906,7 @@ namespace LanroRen.Utilites
                         }
                         catch (Exception ex)
                         {
-                            Xamarin.Forms.Application.Current.MainPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Error!", "Fatal Error"), ex.Message + "\n" + ex.StackTrace, TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));
+                            Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Error!", "Fatal Error"), ex.Message + "\n" + ex.StackTrace, TranslationModule.GetInstance().Translate("LanroRen.OK", "OK")));
                             _doingBackup = false;
                         }
                     });
@@ -904,6 +914,7 @@ namespace LanroRen.Utilites
                     if(_doingBackup && !silent){
                         Xamarin.Forms.Application.Current.MainPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Backup", "Backup"), String.Format(TranslationModule.GetInstance().Translate("LanroRen.Backup von {0} Kontrollen erfolgreich abgeschlossen", "Backup von {0} Kontrollen erfolgreich abgeschlossen"), kontrollen.Count), TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));
                     }
+                    backupErfolgreich = _doingBackup;
                     _doingBackup = false;
                 }
                 else
@@ -915,7 +926,7 @@ namespace LanroRen.Utilites
             catch (Exception ex) { Xamarin.Forms.Application.Current.MainPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Error!", "Fatal Error"), ex.Message + "\n" + ex.StackTrace, TranslationModule.GetInstance().Translate("LanroRen.OK", "OK")); }
             finally { _doingBackup = false; }
 
-            return _doingBackup;
+            return backupErfolgreich;
         }
 
         private static string kontrolleToJSON(KontrolleModel kontrolle)
@@ -993,7 +1004,7 @@ namespace LanroRen.Utilites
                         //restore is only done wen both conditions are false!
                         var currentKontrolleEntryTobeOverwritten = kontrolleEntrys.FirstOrDefault(km => km.KontrolleSicherungID == kontrolleSicherung.KontrolleSicherungID && ((kontrolleSicherung.SicherungZeitstempel - (DateTime)km.SicherungZeitstempel).TotalMilliseconds >= 0));
                         var removedKontrolleEntry = kontrolleEntrys.FirstOrDefault(km => km.KontrolleSicherungID == kontrolleSicherung.KontrolleSicherungID);
-                        if (ValidateRestoredKontrolle(controlModel.UpCast<KontrolleModel, TransferKontrolleModel>()))
+                        if (ValidateRestoredKontrolle(controlModel.UpCast<KontrolleModel, TransferKontrolleModel>()) && (currentKontrolleEntryTobeOverwritten != null || removedKontrolleEntry == null))
                         {
                             if (currentKontrolleEntryTobeOverwritten != null)
                             {

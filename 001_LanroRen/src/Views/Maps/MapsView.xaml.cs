@@ -166,9 +166,10 @@ namespace LanroRen.Views.Maps
                 adresse = await DependencyService.Get<IReverseGeocode>().ReverseGeoCodeLatLonAsync(pos.Latitude,
                     pos.Longitude);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                adresse = null;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
 
             if (!String.IsNullOrWhiteSpace(e.Pin.Label) && adresse != null)
@@ -217,6 +218,7 @@ namespace LanroRen.Views.Maps
         {
             base.OnDisappearing();
             MessagingCenter.Unsubscribe<object>(this, "FoundPos");
+            CustomMap.PropertyChanged -= CustomMap_PropertyChanged;
         }
         protected override async void OnAppearing()
         {
@@ -265,7 +267,7 @@ namespace LanroRen.Views.Maps
                             break;
                         }
 
-                        Task.Delay(1000).Wait();
+                        await Task.Delay(1000);
                     }
                     if (locator.IsGeolocationEnabled && locator.IsGeolocationAvailable)
                     {
@@ -348,8 +350,9 @@ namespace LanroRen.Views.Maps
                         CustomMap.Pins.Add(pin);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DisplayAlert("Error", ex.Message, "Ok");
                 }
             }
         }

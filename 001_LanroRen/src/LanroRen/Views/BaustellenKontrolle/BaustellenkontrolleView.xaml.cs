@@ -19,16 +19,9 @@ namespace LanroRen.Views.Baustellenkontrolle
 
         ~BaustellenkontrolleView()
         {
-            MessagingCenter.Unsubscribe<Settings.SettingsViewModel>(Application.Current, "Reload");
-            MessagingCenter.Unsubscribe<BaustellenkontrolleDetails.BaustellenDetailsView>(Application.Current, "Reload");
-            MessagingCenter.Unsubscribe<BaustellenkontrolleDetails.BaustellenDetailsViewModels>(Application.Current, "Reload");
-            MessagingCenter.Unsubscribe<BaustellenkontrolleViewModel>(Application.Current, "Reload");
-            MessagingCenter.Unsubscribe<KontrolleTransferHelper>(Application.Current, "Reload");
             MessagingCenter.Unsubscribe<BaustellenkontrolleViewModel>(this, "TranferConfirmPopUp");
             MessagingCenter.Unsubscribe<BaustellenkontrolleView, string>(this, "TranferConfirmCallBack");
             MessagingCenter.Unsubscribe<BaustellenkontrolleViewModel>(this, "ShowPopUp");
-            MessagingCenter.Unsubscribe<KontrolleTransferHelper>(Application.Current, "DisplayPlausabilityCheckResult");
-            MessagingCenter.Unsubscribe<KontrolleTransferHelper>(Application.Current, "DisplayTransferyCheckResult");
         }
         public BaustellenkontrolleView()
         {
@@ -83,8 +76,6 @@ namespace LanroRen.Views.Baustellenkontrolle
             //Subscribe for Transfer Check MessageBox
             MessagingCenter.Subscribe<object, bool>(Application.Current, "DisplayTransferyCheckResult", async (sender, configurationUpdateNeeded) =>
             {
-                MessagingCenter.Unsubscribe<object, bool>(Application.Current, "DisplayTransferyCheckResult");
-
                 if (KontrolleTransferHelper.TransferCheckResult !=null && KontrolleTransferHelper.TransferCheckResult.CheckIsOK && KontrolleTransferHelper.TransferCheckResult.TransferStatus == "TRANSFERRED")
                 {
                     if (!Device.RuntimePlatform.Equals("Windows") && !Device.RuntimePlatform.Equals("WinPhone"))

@@ -62,7 +62,7 @@ namespace LanroRen.Views.Zusammenfassung
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
     }

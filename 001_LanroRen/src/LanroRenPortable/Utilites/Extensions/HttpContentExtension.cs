@@ -12,7 +12,7 @@ namespace LanroRen.Utilites.Extensions
             {
                 return default(T);
             }
-            else if (content.Headers.ContentType.MediaType == "application/json")
+            else if (content.Headers.ContentType?.MediaType == "application/json")
             {
                 var json = await content.ReadAsStringAsync();
                 return JsonConvert.DeserializeObject<T>(json);

@@ -126,6 +126,11 @@ namespace LanroRen.Utilites.Translation
                 SetTranslationKey(attached, translationKey);
             }
 
+            if (string.IsNullOrEmpty(translationKey))
+            {
+                return;
+            }
+
             var translation = TranslationModule.GetInstance().Translate(translationKey, originalValue);
 
             translationProperty.SetValue(attached, translation);

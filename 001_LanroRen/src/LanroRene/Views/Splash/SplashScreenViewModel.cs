@@ -54,6 +54,10 @@ namespace LanroRen.Views.Splash
 
                 token = await msgTokenUpdate.Content.ReadAsAsync<UserTokenModel>().ConfigureAwait(false);
                 service.Token = token;
+                if (token == null)
+                {
+                    return;
+                }
             }
 
             msg = await ipsc.GetMitarbeiter(token.UserID).ConfigureAwait(false);

@@ -72,8 +72,6 @@ namespace LanroRen.Data
             {
                 rStream.CopyTo(wrStream);
             }
-
-            LegeTabellenAn();
         }
 
         /// <summary>

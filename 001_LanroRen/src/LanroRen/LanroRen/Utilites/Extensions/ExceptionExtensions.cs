@@ -84,7 +84,7 @@ namespace LanroRen.Helpers
             }
             else
             {
-                throw ex;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
             }
         }
 

@@ -30,7 +30,7 @@ namespace LanroRen.Views.Settings
         InfoPortalServiceConsumer ipsc;
 		double value;
 		double valueAufloesung;
-		bool canChangeUser;
+		bool canChangeUser = true;
 
 		List<string> _sprachenNames;
 		protected List<string> sprachenNames
@@ -290,6 +290,9 @@ namespace LanroRen.Views.Settings
 				Application.Current.Properties["photoSize"] = ValueAufloesung;
 				Application.Current.Properties["compressionQuallity"] = ValueQualitaet;
 
+				if (username != service.Username) {
+					service.CreateCredentials(username, passwd);
+				}
 				service.URL = webserviceURL;
 				service.Password = passwd;
 				Settings.DeleteInspectionsInterval = deleteInspectionsInterval;

@@ -138,8 +138,11 @@ namespace LanroRen.Views.Baustellenkontrolle
                         }
                         isCopyInProgress = false;
                     }
-                    catch (Exception)
-                    { }
+                    catch (Exception ex)
+                    {
+                        isCopyInProgress = false;
+                        ExceptionHelper.DisplayErrorMessage(ex);
+                    }
 
                 });
 
@@ -266,6 +269,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                                 instance.Reload(kontrolle);
                             }
                         }
+                        return false;
                     }
                     else if (dbKontrolle.Status == "IN_TRANSFER")
                     {
@@ -374,16 +378,28 @@ namespace LanroRen.Views.Baustellenkontrolle
                         var readtask = response.Content.ReadAsAsync<MitarbeiterModel>();
                         readtask.GetAwaiter().OnCompleted(() =>
                         {
-                            ma = readtask.Result;
-
-                            if (ma != null)
+                            try
                             {
-                                Datenbank<MitarbeiterModel> db = new Datenbank<MitarbeiterModel>();
-                                db.HinzufügenOderErsetzen(ma, false);
-                            }
+                                ma = readtask.Result;
 
-                            continuiation();
+                                if (ma != null)
+                                {
+                                    Datenbank<MitarbeiterModel> db = new Datenbank<MitarbeiterModel>();
+                                    db.HinzufügenOderErsetzen(ma, false);
+                                }
+
+                                continuiation();
+                            }
+                            catch (Exception e)
+                            {
+                                service.Token = null;
+                                ExceptionHelper.DisplayErrorMessage(new ServerCommunicationException("Fehler beim Laden von Mitarbeiterinformationen", e));
+                            }
                         });
+                    }
+                    else
+                    {
+                        continuiation();
                     }
                 }
                 catch (Exception e)
@@ -444,7 +460,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                             {
                                 case ConnectionType.WiFi:
                                     Source = "signal_full_beam_24x24.png";
-                                    break;
+                                    return;
                                 default:
                                     Source = "signal_1_beam_24x24.png";
                                     break;
@@ -673,7 +689,7 @@ namespace LanroRen.Views.Baustellenkontrolle
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { ExceptionHelper.DisplayErrorMessage(ex); }
 
             Processing = false;
         }
@@ -754,7 +770,7 @@ namespace LanroRen.Views.Baustellenkontrolle
             if (rechnungsFreieKontrollen != null && rechnungsFreieKontrollen.ToList().Count > 0)
             {
                 Datenbank<KontrolleModel> datenbank = new Datenbank<KontrolleModel>();
-                MitarbeiterModel ma = new Datenbank<MitarbeiterModel>().Laden(false).First();
+                MitarbeiterModel ma = new Datenbank<MitarbeiterModel>().Laden(false).FirstOrDefault();
                 int auftraggeberID = 0;
                 if (ma != null)
                 {
@@ -792,8 +808,10 @@ namespace LanroRen.Views.Baustellenkontrolle
                     }
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                ExceptionHelper.DisplayErrorMessage(ex);
+            }
 
             return tbsKontrollen;
         }

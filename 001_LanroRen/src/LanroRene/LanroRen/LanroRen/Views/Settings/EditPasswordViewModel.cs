@@ -43,7 +43,7 @@ namespace LanroRen.Views.Settings {
                 var response = await ipsc.UpdatePassword(new UpdatePasswordModel(PwNew1, PwOld, username));
                 if(response != null ) 
                 {
-                    var succeeded = await response.Content.ReadAsAsync<bool>().ConfigureAwait(false);
+                    var succeeded = await response.Content.ReadAsAsync<bool>();
                     if (succeeded) {
                         await currPage.DisplayAlert("", TranslationModule.GetInstance().Translate("LanroRen.PasswordChangeSucceeded", "Ihr Passwort wurde erfolgreich geändert."), TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));
                         if (service != null) {
@@ -54,6 +54,10 @@ namespace LanroRen.Views.Settings {
                         await currPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Gescheitert", "Fehler"), TranslationModule.GetInstance().Translate("LanroRen.PasswordChangeFailed", "Ihr Passwort konnte nicht geändert werden."), TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));
                     }
                 } 
+                else
+                {
+                    await currPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Gescheitert", "Fehler"), TranslationModule.GetInstance().Translate("LanroRen.PasswordChangeFailed", "Ihr Passwort konnte nicht geändert werden."), TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));
+                }
                 currPage.Navigation.RemovePage (currPage);
             } catch (Exception ex) {
                 await currPage.DisplayAlert(TranslationModule.GetInstance().Translate("LanroRen.Gescheitert", "Fehler"), TranslationModule.GetInstance().Translate("LanroRen.PasswordChangeFailed", "Ihr Passwort konnte nicht geändert werden.")+Environment.NewLine+ex.Message, TranslationModule.GetInstance().Translate("LanroRen.OK", "OK"));

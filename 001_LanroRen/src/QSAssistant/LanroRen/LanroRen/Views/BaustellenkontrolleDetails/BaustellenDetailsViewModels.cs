@@ -580,8 +580,9 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
                     AuftraggeberAuswahlItem.ID );
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Helpers.ExceptionHelper.DisplayErrorMessage(ex);
             }
 
             return firmas;

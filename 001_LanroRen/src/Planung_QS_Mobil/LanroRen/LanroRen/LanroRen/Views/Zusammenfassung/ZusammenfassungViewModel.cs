@@ -430,7 +430,7 @@ namespace LanroRen.Views.Zusammenfassung
 				try {
 					var kmx = kmList.Where (x => x.ID == kontrolleKriteriumModel.ID).FirstOrDefault ();
 					kmx.Notiz = kontrolleKriteriumModel.Note;
-					RenewMaengelNotizen (Baustellenkontrolle, kmList, NoEinverstaendnisAV);
+					Device.BeginInvokeOnMainThread (() => RenewMaengelNotizen (Baustellenkontrolle, kmList, NoEinverstaendnisAV));
 				} catch (Exception) {
 				}
 			});
@@ -460,7 +460,7 @@ namespace LanroRen.Views.Zusammenfassung
 
 
 				if (!string.IsNullOrEmpty (PositiveAspekte)) {
-					newNotice += string.Format (TranslationModule.Trans("LanroRen.PositivTitel", "Positives:\\n\\n")+ "{0}", PositiveAspekte);
+					newNotice += string.Format (TranslationModule.Trans("LanroRen.PositivTitel", "Positives:\n\n")+ "{0}", PositiveAspekte);
 				}
 
 				Notizen = newNotice.TrimEnd ('\n') + "\n";
