@@ -54,6 +54,12 @@ namespace LanroRen.Tests.Jobs
             {
                 Assert.DoesNotContain("Königsplatz", telefon.Do("map zoom 51.3155 9.4977 5"));
                 Assert.DoesNotContain("Vellmar Mitte", telefon.Do("map zoom 51.356 9.47 0.3"));
+
+                // the phone's own pin is selected; the stored "Holländische Straße" shares only its longitude
+                telefon.Do("map info Holländische Straße 86");
+                Assert.Contains("pin \"Holländische Straße\"", telefon.Do("map zoom 51.329 9.493 0.3"));
+                Assert.DoesNotContain("pin \"Holländische Straße\"", telefon.Do("map zoom 51.329 9.493 5"));
+
                 Assert.Contains("pin \"Königsplatz\" Fernwärme Königsplatz, Abschnitt 2", telefon.Do("map zoom 51.3155 9.4977 0.3"));
 
                 telefon.Do("map info Königsplatz");

@@ -130,7 +130,7 @@ namespace LanroRen.Droid
 				isDrawn = true;
 
 				var locator = CrossGeolocator.Current;
-				if (locator.IsGeolocationAvailable && locator.IsGeolocationEnabled && isFirstTime)
+				if (_map != null && locator.IsGeolocationAvailable && locator.IsGeolocationEnabled && isFirstTime)
 				{
 					Plugin.Geolocator.Abstractions.Position position = await locator.GetPositionAsync(-1);
 					var pos = position;
@@ -185,7 +185,7 @@ namespace LanroRen.Droid
 
 			markerStore.ForEach(pin =>
 			{
-				if (selectedMarker == null || (selectedMarker.Position.Latitude != pin.Position.Latitude && selectedMarker.Position.Longitude != pin.Position.Longitude))
+				if (selectedMarker == null || (selectedMarker.Position.Latitude != pin.Position.Latitude || selectedMarker.Position.Longitude != pin.Position.Longitude))
 				{
 					pin.Visible = false;
 				}
@@ -196,7 +196,7 @@ namespace LanroRen.Droid
 			foreach (CustomPin customPin in customPins)
 			{
 				if (selectedMarker != null)
-					if (Equals(customPin.Pin.Position.Latitude, selectedMarker.Position.Latitude) || Equals(customPin.Pin.Position.Longitude, selectedMarker.Position.Longitude))
+					if (Equals(customPin.Pin.Position.Latitude, selectedMarker.Position.Latitude) && Equals(customPin.Pin.Position.Longitude, selectedMarker.Position.Longitude))
 						continue;
 
 
