@@ -81,7 +81,7 @@ namespace LanroRen.Droid
             if (_Instance != null)
                 return _Instance._BackgroundTask(null);
             else
-                return new Task<CheckResult>(()=> new CheckResult() { CheckIsOK = false, Message = "Error" });
+                return Task.FromResult(new CheckResult() { CheckIsOK = false, Message = "Error" });
         }
 
         protected override void OnResume()
