@@ -234,6 +234,27 @@ namespace LanroRen.Tests.Jobs
         }
 
         [Fact]
+        public void FotoFehltBeimHochladen_DieUebertragungLaesstSichAbbrechen()
+        {
+            using (var netz = new Funkloch(server.Url))
+            using (var telefon = ZusammenfassungEinerBewertetenKontrolle())
+            {
+                DependencyService.Get<ICredentialsService>().URL = netz.Url;
+                Unterschreiben(telefon, "Qualitätssicherung");
+                telefon.Do("tap Übertragen", "tap okButton");
+                MainLoop.RunUntil(() => !string.IsNullOrEmpty(Gespeichert().PageAddress), TimeSpan.FromSeconds(20));
+                File.Delete(new Datenbank<KontrolleKriteriumNoteFileModel>().Laden(false).Single().File);
+                netz.Offen.Set();
+                MainLoop.Pump(TimeSpan.FromSeconds(3));
+
+                telefon.Do("tap Rohrleitungsbau");
+                telefon.WarteAuf("(BaustellenDetailsView)");
+                telefon.Do("tap zusammenfassungToolbarItem", "tap \"Übertragung abbrechen\"");
+                Assert.True(MainLoop.RunUntil(() => Gespeichert().Status == "NEW", TimeSpan.FromSeconds(20)));
+            }
+        }
+
+        [Fact]
         public void EntzogenerAuftraggeber_UebertragungScheitertMitDerMeldungUndDieKontrolleBleibtOffen()
         {
             using (var telefon = ZusammenfassungEinerBewertetenKontrolle())

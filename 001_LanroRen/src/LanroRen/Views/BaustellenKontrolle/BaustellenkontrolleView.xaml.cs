@@ -76,6 +76,8 @@ namespace LanroRen.Views.Baustellenkontrolle
             //Subscribe for Transfer Check MessageBox
             MessagingCenter.Subscribe<object, bool>(Application.Current, "DisplayTransferyCheckResult", async (sender, configurationUpdateNeeded) =>
             {
+                MessagingCenter.Unsubscribe<object, bool>(Application.Current, "DisplayTransferyCheckResult");
+
                 if (KontrolleTransferHelper.TransferCheckResult !=null && KontrolleTransferHelper.TransferCheckResult.CheckIsOK && KontrolleTransferHelper.TransferCheckResult.TransferStatus == "TRANSFERRED")
                 {
                     if (!Device.RuntimePlatform.Equals("Windows") && !Device.RuntimePlatform.Equals("WinPhone"))

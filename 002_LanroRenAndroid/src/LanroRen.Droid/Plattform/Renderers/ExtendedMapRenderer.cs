@@ -61,6 +61,7 @@ namespace LanroRen.Droid
 				_map.UiSettings.ZoomControlsEnabled = Map.HasZoomEnabled;
 				_map.UiSettings.ZoomGesturesEnabled = Map.HasZoomEnabled;
 				_map.UiSettings.ScrollGesturesEnabled = Map.HasScrollEnabled;
+				(Element as CustomMap)?.OnLoad();
 			}
 		}
 

@@ -17,9 +17,12 @@ namespace LanroRen.Views.CustomRenders
         public int AuftraggeberID { get; set; }
         public CustomMap()
         {
-            OnLoad(EventArgs.Empty);
         }
         public CustomMap(MapSpan region) : base(region)
+        {
+        }
+
+        public void OnLoad()
         {
             OnLoad(EventArgs.Empty);
         }
