@@ -52,6 +52,9 @@ namespace LanroRen.Tests.Jobs
             using (var telefon = new Telefon())
             {
                 telefon.AnmeldenUndLaden(server);
+                // a Kontrolle of an earlier version without Auftraggeber, before the user's record is there again
+                new Datenbank<KontrolleModel>().Hinzufuegen(new KontrolleModel { MitarbeiterID = 7, KontrolleDatum = DateTime.Now });
+                new Datenbank<MitarbeiterModel>().AlleLoeschen();
                 telefon.Neustart();
                 var screen = telefon.WarteAuf("Paul Prüfer");
                 Assert.Contains("(BaustellenkontrolleView) ===", screen);
