@@ -114,6 +114,7 @@ namespace LanroRen.Tests.Jobs
                 new Datenbank<KontrolleModel>().Update(neuer);
                 alt.Do("answer OK", "tap restore_button");
                 alt.WarteAuf("--- Alert");
+                alt.Do("answer OK");
                 Assert.Equal(2, new Datenbank<KontrolleModel>().Laden(false).Count());
                 altesGeraet = alt.Ordner;
             }
