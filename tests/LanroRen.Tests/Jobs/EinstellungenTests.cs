@@ -148,6 +148,7 @@ namespace LanroRen.Tests.Jobs
                 Assert.Contains("Backup_01-", mail);
                 Assert.Contains("Backup_02-", mail);
 
+                MainLoop.RunUntil(() => !telefon.Phone.Screen().Contains("(disabled)"), TimeSpan.FromSeconds(10));
                 Assert.Contains("Toolbar: [Auswahl senden", telefon.Do("tap 2"));
                 mail = Angezeigt(telefon, "tap backupAuswahlSendenToolbarItem");
                 Assert.DoesNotContain("Backup_01-", mail);
