@@ -1,6 +1,6 @@
 namespace QSShared.Models
 {
-    public interface IMastedCatalogBaustellenArtModel
+    public interface IMasterCatalogBaustellenArtModel
     {
         int MasterCatalogId { get; set; }
         int BaustellenartID { get; set; }
