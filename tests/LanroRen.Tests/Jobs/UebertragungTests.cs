@@ -162,7 +162,8 @@ namespace LanroRen.Tests.Jobs
                 Assert.Contains("--- Alert: Übertragen: Die Kontrolle Rohrleitungsbau der Firma Rohrbau Hoffmann AG vom", screen);
                 Assert.Contains("wurde erfolgreich übertragen.", screen);
 
-                screen = telefon.Do("answer OK");
+                telefon.Do("answer OK");
+                screen = telefon.WarteAuf("[Übertragen]");
                 var kontrolle = Gespeichert();
                 Assert.Contains("[Übertragen]", screen);
                 Assert.Contains("1. kontrolle_red_dimmed.png | Rohrbau Hoffmann AG | Stadtwerke Kassel-Nord, Rohrleitungsbau", screen);
