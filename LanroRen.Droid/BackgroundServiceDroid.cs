@@ -6,10 +6,10 @@ using Android.Support.V4.App;
 using Android.Widget;
 using System;
 using System.Threading.Tasks;
-[assembly: Xamarin.Forms.Dependency(typeof(LanroRen.Droid.BackgoundService))]
+[assembly: Xamarin.Forms.Dependency(typeof(LanroRen.Droid.BackgroundServiceDroid))]
 namespace LanroRen.Droid
 {
-    public class BackgoundService : Utilites.IBackgroundService
+    public class BackgroundServiceDroid : Utilites.IBackgroundService
     {
         public void Start(Func<object, Task<Utilites.CheckResult>> backgroundTask, Models.KontrolleModel kontrolle, string message)
         {

@@ -22,8 +22,7 @@ namespace LanroRen.Droid
 
 		public string ErhalteLokalenDateiPfad(string dateiName)
 		{
-			string path = System.IO.Path.Combine (Environment.GetFolderPath(Environment.SpecialFolder.Personal), dateiName);
-			return path;
+			return System.IO.Path.Combine (Environment.GetFolderPath(Environment.SpecialFolder.Personal), dateiName);
 		}
 
 		public bool DateiLoeschen(string filename)

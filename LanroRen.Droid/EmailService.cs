@@ -80,8 +80,7 @@ namespace LanroRen.Droid
             emailIntent.PutExtra(Android.Content.Intent.ExtraText, emailmsg);
             emailIntent.PutParcelableArrayListExtra(Android.Content.Intent.ExtraStream, attachments);
 
-            MainActivity mainActivity = (Xamarin.Forms.Forms.Context as MainActivity);
-            mainActivity.StartActivity(Android.Content.Intent.CreateChooser(emailIntent, "Mail senden"));
+            (Xamarin.Forms.Forms.Context as MainActivity).StartActivity(Android.Content.Intent.CreateChooser(emailIntent, "Mail senden"));
         }
     }
 }

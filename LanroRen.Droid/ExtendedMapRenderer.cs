@@ -41,7 +41,7 @@ namespace LanroRen.Droid
 		List<Marker> markerStore { get; set;}
 		List<CustomPin> customPins { get; set; }
 		Marker selectedMarker { get; set; }
-		Marker userSelectedPossition { get; set; }
+		Marker userSelectedPosition { get; set; }
 		MarkerOptions marker { get; set; }
 
         Datenbank<Location> dbLocation;
@@ -76,11 +76,11 @@ namespace LanroRen.Droid
 			{
 				try
 				{
-					float curentZoomLevel = _map.CameraPosition.Zoom;
+					float currentZoomLevel = _map.CameraPosition.Zoom;
 
 					customPins.Clear();
 
-					if(curentZoomLevel > 15)
+					if(currentZoomLevel > 15)
                     {
                         var southWestPoint = _map.Projection.VisibleRegion.LatLngBounds.Southwest;
                         var northEastPoint = _map.Projection.VisibleRegion.LatLngBounds.Northeast;
@@ -133,8 +133,7 @@ namespace LanroRen.Droid
 				var locator = CrossGeolocator.Current;
 				if (_map != null && locator.IsGeolocationAvailable && locator.IsGeolocationEnabled && isFirstTime)
 				{
-					Plugin.Geolocator.Abstractions.Position position = await locator.GetPositionAsync(-1);
-					var pos = position;
+					Plugin.Geolocator.Abstractions.Position pos = await locator.GetPositionAsync(System.Threading.Timeout.Infinite);
 					var builder = new CameraPosition.Builder();
 					marker = new MarkerOptions();
 					marker.SetPosition(new LatLng(pos.Latitude, pos.Longitude));
@@ -163,13 +162,13 @@ namespace LanroRen.Droid
 					var cameraPosition = builder.Build();
 					_map.AnimateCamera(CameraUpdateFactory.NewCameraPosition(cameraPosition));
 
-					if (userSelectedPossition != null)
+					if (userSelectedPosition != null)
 					{
-						userSelectedPossition.Visible = false;
-						userSelectedPossition = null;
+						userSelectedPosition.Visible = false;
+						userSelectedPosition = null;
 					}
 
-					userSelectedPossition = _map.AddMarker(marker);
+					userSelectedPosition = _map.AddMarker(marker);
 
 					isFirstTime = false;
 				}
@@ -205,7 +204,7 @@ namespace LanroRen.Droid
 				marker.SetPosition(new LatLng(customPin.Pin.Position.Latitude, customPin.Pin.Position.Longitude));
 				marker.SetTitle(customPin.Pin.Label);
 				marker.SetSnippet(customPin.Pin.Address);
-				marker.SetIcon(BitmapDescriptorFactory.DefaultMarker(120));
+				marker.SetIcon(BitmapDescriptorFactory.DefaultMarker(BitmapDescriptorFactory.HueGreen));
 				markerStore.Add(_map.AddMarker(marker));
 			}
 		}
@@ -231,7 +230,6 @@ namespace LanroRen.Droid
 
 			if (e.NewElement != null)
 			{
-			    var formsMap = (CustomMap)e.NewElement;
 
 		    	customPins = new List<CustomPin>();
 
@@ -278,10 +276,10 @@ namespace LanroRen.Droid
 
 			drawMarkers();
 
-			if (userSelectedPossition != null)
-				userSelectedPossition.Visible = false;
+			if (userSelectedPosition != null)
+				userSelectedPosition.Visible = false;
 
-			userSelectedPossition = _map.AddMarker(marker);
+			userSelectedPosition = _map.AddMarker(marker);
 
 
 		}
@@ -292,8 +290,7 @@ namespace LanroRen.Droid
 
 			LayoutInflater inflater;
 
-			var infl = Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
-			if ((inflater = (infl as LayoutInflater)) != null)
+			if ((inflater = Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater) != null)
 			{
 				var customPin = GetCustomPin(marker);
 				if (customPin == null)

@@ -76,7 +76,7 @@ namespace LanroRen.Droid
             }
         }
 
-        public static Task<CheckResult> RunBackgroundTast()
+        public static Task<CheckResult> RunBackgroundTask()
         {
             if (_Instance != null)
                 return _Instance._BackgroundTask(null);

@@ -16,24 +16,24 @@ namespace LanroRen.Droid
             get { return Environment.GetFolderPath(Environment.SpecialFolder.Personal); }
         }
 
-        public string CombindeWithPersonalFolder(string filename)
+        public string CombineWithPersonalFolder(string filename)
         {
             return Path.Combine(PersonalFolder, filename);
         }
 
         public void SaveText(string filename, string text)
         {
-            File.WriteAllText(CombindeWithPersonalFolder(filename), text);
+            File.WriteAllText(CombineWithPersonalFolder(filename), text);
         }
 
         public string LoadText(string filename)
         {
-            return File.ReadAllText(CombindeWithPersonalFolder(filename));
+            return File.ReadAllText(CombineWithPersonalFolder(filename));
         }
 
         public string SaveAndReplaceStream(string filename, Stream stream)
         {
-            var path = CombindeWithPersonalFolder(filename);
+            var path = CombineWithPersonalFolder(filename);
             if (File.Exists(path))
             {
                 File.Delete(path);
@@ -47,7 +47,7 @@ namespace LanroRen.Droid
 
         public Stream LoadStream(string filename)
         {
-            return new MemoryStream(File.ReadAllBytes(CombindeWithPersonalFolder(filename)));
+            return new MemoryStream(File.ReadAllBytes(CombineWithPersonalFolder(filename)));
         }
 
         public string[] Signatures()
@@ -62,7 +62,7 @@ namespace LanroRen.Droid
         {
             foreach (var name in Signatures())
             {
-                File.Delete(CombindeWithPersonalFolder(name));
+                File.Delete(CombineWithPersonalFolder(name));
             }
         }
     }

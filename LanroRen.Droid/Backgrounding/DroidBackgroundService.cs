@@ -9,7 +9,7 @@ using Xamarin.Forms;
 namespace LanroRen.Droid.Backgrounding
 {
     /// <summary>
-    ///     Führt die Übertragung (MainActivity.RunBackgroundTast) im Hintergrund aus und meldet das Ergebnis per Broadcast.
+    ///     Führt die Übertragung (MainActivity.RunBackgroundTask) im Hintergrund aus und meldet das Ergebnis per Broadcast.
     /// </summary>
     [Service]
     public class DroidBackgroundService : Service
@@ -31,7 +31,7 @@ namespace LanroRen.Droid.Backgrounding
                     CheckResult ergebnis;
                     try
                     {
-                        ergebnis = await MainActivity.RunBackgroundTast();
+                        ergebnis = await MainActivity.RunBackgroundTask();
                     }
                     catch (Exception ex)
                     {

@@ -60,6 +60,6 @@ namespace LanroRen.Utilites
         /// </summary>
         /// <param name="filename">the file within the platform's personal folder while creating the combined path</param>
         /// <returns>the combined path from the items int the arguemnt and the plattforms personal folder</returns>
-        string CombindeWithPersonalFolder(string filename);
+        string CombineWithPersonalFolder(string filename);
     }
 }

@@ -1101,7 +1101,7 @@ namespace LanroRen.Utilites
                                 {
                                     foreach (var c in controlModel.Images)
                                     {
-                                        saveAndLoad.SaveAndReplaceStream(saveAndLoad.CombindeWithPersonalFolder(c.Key.ToCorrectFilePathPicture()), new MemoryStream(c.Value));
+                                        saveAndLoad.SaveAndReplaceStream(saveAndLoad.CombineWithPersonalFolder(c.Key.ToCorrectFilePathPicture()), new MemoryStream(c.Value));
                                     }
                                 }
                             }
