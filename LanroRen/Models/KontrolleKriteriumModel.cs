@@ -33,11 +33,9 @@ namespace LanroRen.Models
         {
             get
             {
-                DateTime? _MaengelDatum = this._maengelDatum;
-
-                return _MaengelDatum.HasValue ? (DateTime?)_MaengelDatum.GetValueOrDefault().ToLocalTime() : (DateTime?)null;
+                return _maengelDatum.HasValue ? (DateTime?)_maengelDatum.GetValueOrDefault().ToLocalTime() : null;
             }
-            set { this._maengelDatum = value.HasValue ? (DateTime?)value.GetValueOrDefault().ToUniversalTime() : (DateTime?)null; }
+            set { this._maengelDatum = value.HasValue ? (DateTime?)value.GetValueOrDefault().ToUniversalTime() : null; }
         }
 
         [ManyToOne]

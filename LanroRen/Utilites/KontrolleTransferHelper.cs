@@ -52,7 +52,7 @@ namespace LanroRen.Utilites
         private bool _transfering;
 
         private static KontrolleTransferHelper _Instance { get; set; }
-        public event TransferSateChangedEventHandler TransferStateChanged;
+        public event TransferStateChangedEventHandler TransferStateChanged;
 
         ICredentialsService service;
 
@@ -60,7 +60,7 @@ namespace LanroRen.Utilites
 
         private LanroRen.Data.Datenbank<KontrolleModel> dbKontrolle { get; set; } = new Datenbank<KontrolleModel>();
 
-        private void OnTransferStateChanged(TransferSateChangedEventArgs e)
+        private void OnTransferStateChanged(TransferStateChangedEventArgs e)
         {
             TransferStateChanged?.Invoke(this, e);
         }
@@ -79,7 +79,7 @@ namespace LanroRen.Utilites
             BaustellenkontrolleViewModel.RegisterAtEvent(this);
         }
 
-        private void doLockalBuckup(KontrolleModel kontrolle)
+        private void doLocalBackup(KontrolleModel kontrolle)
         {
             var data = kontrolleToJSON(kontrolle);
             var dbBackup = new Datenbank<LocalBackupModel>();
@@ -115,10 +115,10 @@ namespace LanroRen.Utilites
                 else if (Xamarin.Forms.Device.RuntimePlatform == "Android") { plattformVersion = AppVersions.Android; }
                 else if (Xamarin.Forms.Device.RuntimePlatform == "UWP") { plattformVersion = AppVersions.Windows; }
                 else { plattformVersion = AppVersions.Unknown; }
-                var aV = typeof(Compatibility).GetTypeInfo().Assembly;
-                if (aV != null && !string.IsNullOrWhiteSpace(aV.FullName))
+                var assembly = typeof(Compatibility).GetTypeInfo().Assembly;
+                if (assembly != null && !string.IsNullOrWhiteSpace(assembly.FullName))
                 {
-                    AssemblyName an = new AssemblyName(aV.FullName);
+                    AssemblyName an = new AssemblyName(assembly.FullName);
                     if(an != null && an.Version != null)
                     {
                         appVersion = an.Version.ToString(); 
@@ -136,7 +136,7 @@ namespace LanroRen.Utilites
 
             IBackgroundService service = DependencyService.Get<IBackgroundService>();
 
-            doLockalBuckup(kontrolle);
+            doLocalBackup(kontrolle);
             service.Start(TransferKontrolle(kontrolle), kontrolle, TranslationModule.GetInstance().Translate("LanroRen.Kontrolle upload is running", "Kontrolle upload is running"));
         }
 
@@ -439,7 +439,7 @@ namespace LanroRen.Utilites
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                OnTransferStateChanged(new TransferSateChangedEventArgs() { KontrolleID = k.ID, TransferStateInPersent = percantage, TransferState = transferState, Kontrolle = k });
+                OnTransferStateChanged(new TransferStateChangedEventArgs() { KontrolleID = k.ID, TransferStateInPersent = percantage, TransferState = transferState, Kontrolle = k });
             });
         }
 
@@ -448,10 +448,10 @@ namespace LanroRen.Utilites
             var usr = CredService.Username;
             try
             {
-                var userid = new Datenbank<MitarbeiterModel>().Laden(ma => CredService.Username.Equals(ma.Email, StringComparison.OrdinalIgnoreCase), false).FirstOrDefault();
-                if (userid != null && userid.ID != 0)
+                var mitarbeiter = new Datenbank<MitarbeiterModel>().Laden(ma => CredService.Username.Equals(ma.Email, StringComparison.OrdinalIgnoreCase), false).FirstOrDefault();
+                if (mitarbeiter != null && mitarbeiter.ID != 0)
                 {
-                    return userid.ID;
+                    return mitarbeiter.ID;
                 }
             }
             catch (Exception ex) { ExceptionHelper.DisplayErrorMessage(TranslationModule.GetInstance().Translate("LanroRen.BenutzerdatenLesen", "Reading user data"), ex); }

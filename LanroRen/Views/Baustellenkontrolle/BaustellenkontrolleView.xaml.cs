@@ -139,9 +139,9 @@ namespace LanroRen.Views.Baustellenkontrolle
             });
 
             MessagingCenter.Unsubscribe<BaustellenkontrolleView, string>(this, "TranferConfirmCallBack");
-            MessagingCenter.Subscribe<BaustellenkontrolleView, string>(this, "TranferConfirmCallBack", async (BaustellenkontrolleView sender, string b) =>
+            MessagingCenter.Subscribe<BaustellenkontrolleView, string>(this, "TranferConfirmCallBack", async (BaustellenkontrolleView sender, string antwort) =>
             {
-                if (b == TranslationModule.GetInstance().Translate("LanroRen.Yes", "Ja"))
+                if (antwort == TranslationModule.GetInstance().Translate("LanroRen.Yes", "Ja"))
                 {
                     (BindingContext as BaustellenkontrolleViewModel).Processing = true;
 

@@ -89,15 +89,15 @@ namespace LanroRen.Views.Baustellenkontrolle
                             return;
 
                         isCopyInProgress = true;
-                        var temp = sucheKontrolle((int)o);
-                        var newKontrolle = temp.ShallowClone();
+                        var originalKontrolle = sucheKontrolle((int)o);
+                        var newKontrolle = originalKontrolle.ShallowClone();
 
                         if (newKontrolle != null)
                         {
                             this.dbKontrolle.Hinzufuegen(newKontrolle, false);
 
-                            if (temp.KontrolleAnsprechpartner != null)
-                                newKontrolle.KontrolleAnsprechpartner = temp.KontrolleAnsprechpartner;
+                            if (originalKontrolle.KontrolleAnsprechpartner != null)
+                                newKontrolle.KontrolleAnsprechpartner = originalKontrolle.KontrolleAnsprechpartner;
 
                             newKontrolle.Uebertragen = false;
                             newKontrolle.PageAddress = null;
@@ -296,7 +296,7 @@ namespace LanroRen.Views.Baustellenkontrolle
             });
         }
 
-        private async void UpdateTransferStatus(object sender, TransferSateChangedEventArgs e)
+        private async void UpdateTransferStatus(object sender, TransferStateChangedEventArgs e)
         {
             try
             {
@@ -787,24 +787,24 @@ namespace LanroRen.Views.Baustellenkontrolle
 
             try
             {
-                var perache = new Datenbank<KontrolleModel>().Query<KontrolleModel>("SELECT * FROM KontrolleModel AS km WHERE km.AuftraggeberID IN (SELECT ID FROM AuftraggeberModel) ORDER BY km.KontrolleDatum DESC;");
+                var kontrollen = new Datenbank<KontrolleModel>().Query<KontrolleModel>("SELECT * FROM KontrolleModel AS km WHERE km.AuftraggeberID IN (SELECT ID FROM AuftraggeberModel) ORDER BY km.KontrolleDatum DESC;");
                 
-                if (perache != null && perache.Count > 0)
+                if (kontrollen != null && kontrollen.Count > 0)
                 {
                     var contextConnection = new Datenbank<KontrolleModel>();
                     if (contextConnection != null)
                     {
-                        foreach (var dbContext in perache)
+                        foreach (var kontrolle in kontrollen)
                         {
-                            dbContext.Firma = contextConnection.Query<FirmaModel>("SELECT * FROM FirmaModel WHERE ID=?", dbContext.FirmaID).FirstOrDefault();
-                            dbContext.BaustellenArt = contextConnection.Query<BaustellenArtModel>("SELECT * FROM BaustellenArtModel WHERE ID=?", dbContext.BaustellenArtID).FirstOrDefault();
-                            dbContext.Auftraggeber = contextConnection.Query<AuftraggeberModel>("SELECT * FROM AuftraggeberModel WHERE ID=?", dbContext.AuftraggeberID).FirstOrDefault();
-                            dbContext.KontrolleAnsprechpartner = contextConnection.Query<KontrolleAnsprechpartnerModel>("SELECT * FROM KontrolleAnsprechpartnerModel WHERE KontrolleID=?", dbContext.ID);
-                            if (dbContext.Uebertragen == false)
-                                dbContext.KontrollRubricken = contextConnection.Query<KontrolleRubrikModel>("SELECT * FROM KontrolleRubrikModel WHERE KontrolleID=?", dbContext.ID);
+                            kontrolle.Firma = contextConnection.Query<FirmaModel>("SELECT * FROM FirmaModel WHERE ID=?", kontrolle.FirmaID).FirstOrDefault();
+                            kontrolle.BaustellenArt = contextConnection.Query<BaustellenArtModel>("SELECT * FROM BaustellenArtModel WHERE ID=?", kontrolle.BaustellenArtID).FirstOrDefault();
+                            kontrolle.Auftraggeber = contextConnection.Query<AuftraggeberModel>("SELECT * FROM AuftraggeberModel WHERE ID=?", kontrolle.AuftraggeberID).FirstOrDefault();
+                            kontrolle.KontrolleAnsprechpartner = contextConnection.Query<KontrolleAnsprechpartnerModel>("SELECT * FROM KontrolleAnsprechpartnerModel WHERE KontrolleID=?", kontrolle.ID);
+                            if (kontrolle.Uebertragen == false)
+                                kontrolle.KontrollRubricken = contextConnection.Query<KontrolleRubrikModel>("SELECT * FROM KontrolleRubrikModel WHERE KontrolleID=?", kontrolle.ID);
                         }
 
-                        tbsKontrollen = perache.GroupBy((km) => km.Uebertragen).ToList().ZuListGruppierung(true);
+                        tbsKontrollen = kontrollen.GroupBy((km) => km.Uebertragen).ToList().ZuListGruppierung(true);
                     }
                 }
             }

@@ -249,7 +249,7 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
 
             MessagingCenter.Subscribe<ZusammenfassungViewModel, bool>(this, "EinverstaendnissAV", (ZusammenfassungViewModel sender, bool istEinverstanden) =>
             {
-                var SatzEinverstandenist = TranslationModule.Trans("LanroRen.KontrolleNichtEinverstanden", "Der AV ist mit dem Ergebnis der Kontrolle nicht einverstanden");
+                var satzNichtEinverstanden = TranslationModule.Trans("LanroRen.KontrolleNichtEinverstanden", "Der AV ist mit dem Ergebnis der Kontrolle nicht einverstanden");
 
                 if (InterneBemerkung == null)
                 {
@@ -258,21 +258,21 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
 
                 if (istEinverstanden)
                         {
-                    InterneBemerkung = InterneBemerkung.Replace(SatzEinverstandenist, "");
+                    InterneBemerkung = InterneBemerkung.Replace(satzNichtEinverstanden, "");
                     return;
                         }
-                        if (InterneBemerkung.Contains(SatzEinverstandenist))
+                        if (InterneBemerkung.Contains(satzNichtEinverstanden))
                         {
                             return;
                         }
 
                         if (string.IsNullOrWhiteSpace(InterneBemerkung))
                         {
-                    InterneBemerkung = SatzEinverstandenist;
+                    InterneBemerkung = satzNichtEinverstanden;
                         }
                         else
                         {
-                    InterneBemerkung += $"\n{SatzEinverstandenist}";
+                    InterneBemerkung += $"\n{satzNichtEinverstanden}";
                         }
             });
         }
@@ -488,10 +488,10 @@ namespace LanroRen.Views.BaustellenkontrolleDetails
             var selected = clickedCell.AusgewaehltesItem;
             if (clickedCell.HatMehrfachAuswahl)
             {
-                var liste2 = clickedCell.AusgewaehlteItems;
+                var ausgewaehlteItems = clickedCell.AusgewaehlteItems;
                 auswahlView = new AuswahlView(
                     liste != null ? liste.ToList() : null,
-                    liste2 != null ? liste2.ToList() : null, clickedCell.Text);
+                    ausgewaehlteItems != null ? ausgewaehlteItems.ToList() : null, clickedCell.Text);
                 (auswahlView.BindingContext as AuswahlViewModel).SelectedEvent += (s, eventArgs) =>
                 {
                     clickedCell.AusgewaehlteItems = (s as AuswahlViewModel).AusgewaehlteItems;

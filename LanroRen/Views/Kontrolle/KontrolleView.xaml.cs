@@ -21,7 +21,6 @@ namespace LanroRen.Views.Kontrolle
 
         void ListView_OnItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var viewCell = (ListView)sender;
             var rubrik = e.Item as RubrikViewModel;
 
 	        ContentPage detailView = null;
@@ -54,7 +53,7 @@ namespace LanroRen.Views.Kontrolle
             var result = new TaskCompletionSource<Page>();
             KontrolleViewModel.LoadingFinishedDelegate fertig = () =>
             {
-                var rubrik = viewModel.GruppeList.SelectMany(g => g).First(r => r.KonrolleRubrikModel.ID == kriterium.KontrolleRubrikID);
+                var rubrik = viewModel.GruppeList.SelectMany(g => g).First(r => r.KontrolleRubrikModel.ID == kriterium.KontrolleRubrikID);
                 result.TrySetResult(Device.Idiom == TargetIdiom.Phone ? new KontrolleDetailViewPhone(rubrik) : (Page)new KontrolleDetailView(rubrik));
             };
             if (viewModel.GruppeList != null)

@@ -113,7 +113,6 @@ namespace LanroRen.Views.Kontrolle
                                     r.MasterCatalogId == masterCatalogID)
                             .OrderBy(r => r.Nummer))
                         {
-                            var masterCatalogItemID = bewertungsRubrikModel.MasterCatalogId;
                             KontrolleRubrikModel kontrolleRubrik =
                                 Kontrolle.KontrollRubricken.FirstOrDefault(
                                     r => r.BewertungsRubrikID == bewertungsRubrikModel.ID);
@@ -234,22 +233,22 @@ namespace LanroRen.Views.Kontrolle
                 eskalationsStufeModel =
                     tbl_EskalationsStufeModels.FirstOrDefault(d => d.ID == data.EskalationsStufeID);
             }
-            var kk = new KriteriumViewModel(bewertungsKriteriumModel, kontrolleKriteriumModel,
+            var kriteriumViewModel = new KriteriumViewModel(bewertungsKriteriumModel, kontrolleKriteriumModel,
                 data, rubrikViewModel, eskalationsStufeModel);
 
             var filesQuery = Datenbank.verbindung.Query<KontrolleKriteriumNoteFileModel>(
                 "select * from KontrolleKriteriumNoteFileModel where KontrolleKriteriumID=?", kontrolleKriteriumModel.ID);
             foreach (var f in filesQuery)
             {
-                var fv = new KriteriumNoteFilesViewModel(f, kk.Note);
-                kk.Note.NoteFilesList.Add(fv);
+                var fv = new KriteriumNoteFilesViewModel(f, kriteriumViewModel.Note);
+                kriteriumViewModel.Note.NoteFilesList.Add(fv);
                 fv.Changed += FileViewModelOnChanged;
             }
 
 
-            kk.Changed += KriteriumViewlModelOnChanged;
-            kk.Note.Changed += NoteOnChanged;
-            return kk;
+            kriteriumViewModel.Changed += KriteriumViewModelOnChanged;
+            kriteriumViewModel.Note.Changed += NoteOnChanged;
+            return kriteriumViewModel;
         }
 
         #endregion
@@ -289,10 +288,10 @@ namespace LanroRen.Views.Kontrolle
         {
             Task.Run(() =>
             {
-                var bewertungsKriteriumModel = sender.ParentKriterium.KontrolleKriteriumModel;
+                var kontrolleKriteriumModel = sender.ParentKriterium.KontrolleKriteriumModel;
                 sender.ParentKriterium.NoteStateChanged();
                 sender.ParentKriterium.NoteChanged();
-                new Datenbank<KontrolleKriteriumModel>().Update(bewertungsKriteriumModel);
+                new Datenbank<KontrolleKriteriumModel>().Update(kontrolleKriteriumModel);
             });
         }
 
@@ -307,7 +306,7 @@ namespace LanroRen.Views.Kontrolle
             });
         }
 
-        private void KriteriumViewlModelOnChanged(KriteriumViewModel sender, EventArgs ea)
+        private void KriteriumViewModelOnChanged(KriteriumViewModel sender, EventArgs ea)
         {
             Task.Run(() =>
             {
@@ -328,7 +327,7 @@ namespace LanroRen.Views.Kontrolle
         {
             Task.Run(() =>
             {
-                var kontrolleRubrikModel = sender.KonrolleRubrikModel;
+                var kontrolleRubrikModel = sender.KontrolleRubrikModel;
                 new Datenbank<KontrolleRubrikModel>().Update(kontrolleRubrikModel);
             });
         }

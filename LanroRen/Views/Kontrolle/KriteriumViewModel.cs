@@ -281,8 +281,7 @@ namespace LanroRen.Views.Kontrolle
             Task.Run(() =>
             {
                 DependencyService.Get<IDateiHelfer>().DateiLoeschen(File);
-                var biddb = new Datenbank<KontrolleKriteriumNoteFileModel>();
-                biddb.Loeschen(KontrolleKriteriumNoteFileModel.ID);
+                new Datenbank<KontrolleKriteriumNoteFileModel>().Loeschen(KontrolleKriteriumNoteFileModel.ID);
             });
             ParentNote.NoteFilesList.Remove(this);
             ParentNote.ParentKriterium?.NoteStateChanged();

@@ -34,7 +34,7 @@ namespace LanroRen.Views.Kontrolle
 
         public BewertungsRubrikModel RubrikModel { get; private set; }
 
-        public KontrolleRubrikModel KonrolleRubrikModel { get; private set; }
+        public KontrolleRubrikModel KontrolleRubrikModel { get; private set; }
 
         public GruppeViewModel ParentGruppe { get; private set; }
 
@@ -107,22 +107,22 @@ namespace LanroRen.Views.Kontrolle
 
         public void IntBemerkSpeichern()
         {
-            KonrolleRubrikModel.interneBemerkung =
+            KontrolleRubrikModel.interneBemerkung =
             InterneBemerkung;
-            new Datenbank<KontrolleRubrikModel>().Update(KonrolleRubrikModel);
+            new Datenbank<KontrolleRubrikModel>().Update(KontrolleRubrikModel);
         }
 
         private bool _rubrikFinishedFlag;
 
         public bool RubrikFinishedFlag
         {
-            get { return KonrolleRubrikModel.PruefFlag==1; }
+            get { return KontrolleRubrikModel.PruefFlag==1; }
             set
             {
                 var intValue = (short)(value ? 1 : 0);
-                if (KonrolleRubrikModel.PruefFlag != intValue)
+                if (KontrolleRubrikModel.PruefFlag != intValue)
                 {
-                    KonrolleRubrikModel.PruefFlag = intValue;
+                    KontrolleRubrikModel.PruefFlag = intValue;
 
                     if (Changed != null)
                         Changed(this, new EventArgs());
@@ -141,12 +141,12 @@ namespace LanroRen.Views.Kontrolle
             GruppeViewModel parent, KontrolleModel kontrolle)
         {
             RubrikModel = model;
-            KonrolleRubrikModel = kontrolleRubrikModel;
+            KontrolleRubrikModel = kontrolleRubrikModel;
             ParentGruppe = parent;
             KriteriumList = new ObservableCollection<KriteriumViewModel>();
             Processing = true;
-            InterneBemerkung = KonrolleRubrikModel.interneBemerkung;
-            _rubrikFinishedFlag = KonrolleRubrikModel.PruefFlag == 1;
+            InterneBemerkung = KontrolleRubrikModel.interneBemerkung;
+            _rubrikFinishedFlag = KontrolleRubrikModel.PruefFlag == 1;
             _Kontrolle = kontrolle;
         }
 

@@ -158,8 +158,7 @@ namespace LanroRen.Views.Maps
             var pos = e.Pin.Position;
             var strReverse = string.Empty;
 
-            var xx2 = "{0}";
-            strReverse = string.Format(xx2, e.Pin.Label);
+            strReverse = string.Format("{0}", e.Pin.Label);
 
             try
             {

@@ -133,8 +133,8 @@ namespace LanroRen.Views.Settings
 			AusgewaehlteSprache = selectedLang;
 
 			if (service.HasCredentials()) {
-                var h = new Datenbank<KontrolleModel>();
-                if (h.Irgendein(km => km.Uebertragen == false, false))
+                var dbKontrolle = new Datenbank<KontrolleModel>();
+                if (dbKontrolle.Irgendein(km => km.Uebertragen == false, false))
                 {
                     CanChangeUser = false;
                 }

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace LanroRen.Views.Zusammenfassung
 {
-    class Ergebniss
+    class Ergebnis
     {
         public string Note { get; set; }
     }

@@ -275,7 +275,7 @@ namespace LanroRen.Views.Zusammenfassung
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 Margin = new Thickness(15, 5),
                 MinimumHeightRequest = 50,
-                IsVisible = bool.Parse("true")
+                IsVisible = true
             };
 
             notizenTextLabel.SetBinding(Label.TextProperty, new Binding("Notizen"));

@@ -21,8 +21,7 @@ namespace LanroRen.Views.Zusammenfassung
             var kriteriumNoteViewModel = new KriteriumNoteViewModel(kriteriumID);
             kriteriumNoteViewModel.NoteChanged += ViewModel_NoteChanged;
 
-            var ge2 = new NoteView(kriteriumNoteViewModel);
-            await Navigation.PushAsync(ge2);
+            await Navigation.PushAsync(new NoteView(kriteriumNoteViewModel));
         }
 
         async void OnNoteChanged(KontrolleKriteriumModel model, TextChangedEventArgs ea)

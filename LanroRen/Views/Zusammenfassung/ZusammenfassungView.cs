@@ -53,7 +53,7 @@ namespace LanroRen.Views.Zusammenfassung
 
             if (viewModel.KontrolleMaengel != null)
             {
-                var ch = new Datenbank<EskalationsStufeModel>().Laden().ToList();
+                var eskalationsStufen = new Datenbank<EskalationsStufeModel>().Laden().ToList();
                 var bewKriterien =
                     new Datenbank<KriterienKatalogModel>().Query<KriterienKatalogModel>(
                         "SELECT * FROM [KriterienKatalogModel] WHERE [AuftraggeberID] =? AND [BaustellenArtID] =?;",
@@ -101,7 +101,7 @@ namespace LanroRen.Views.Zusammenfassung
 
                         if (kritModel != null)
                         {
-                            var esModel = ch.FirstOrDefault(x => x.ID == kritModel.EskalationsStufeID);
+                            var esModel = eskalationsStufen.FirstOrDefault(x => x.ID == kritModel.EskalationsStufeID);
 
                             if (esModel != null)
                             {
@@ -166,9 +166,9 @@ namespace LanroRen.Views.Zusammenfassung
         /// <param name="e">The <see cref="EventArgs" /> instance containing the event data.</param>
         private async void Cell_Tapped(object sender, EventArgs e)
         {
-            var CKid = (int)((sender as ViewCellWithId)?.ID);
+            var kontrolleKriteriumID = (int)((sender as ViewCellWithId)?.ID);
 
-            KontrolleKriteriumModel model = new Datenbank<KontrolleKriteriumModel>().Laden(CKid);
+            KontrolleKriteriumModel model = new Datenbank<KontrolleKriteriumModel>().Laden(kontrolleKriteriumID);
 
             await Navigator.GetInstance().NavigateAsync(await new Kontrolle.KontrolleView(((ZusammenfassungViewModel)BindingContext).Baustellenkontrolle).CreateView(model));
         }
@@ -178,7 +178,7 @@ namespace LanroRen.Views.Zusammenfassung
         private async void ViewModel_NoteChanged(TextChangedEventArgs ea, KontrolleKriteriumModel model)
         {
 
-            string redefinetx = "";
+            string textOhneZeilenumbruch = "";
             for (int i = 0; i < ea.NewTextValue.Count(); i++)
             {
                 if (!String.IsNullOrEmpty(ea.NewTextValue))
@@ -188,7 +188,7 @@ namespace LanroRen.Views.Zusammenfassung
                     }
                     else
                     {
-                        redefinetx = redefinetx + ea.NewTextValue[i];
+                        textOhneZeilenumbruch = textOhneZeilenumbruch + ea.NewTextValue[i];
                     }
                 }
                 else
@@ -198,21 +198,21 @@ namespace LanroRen.Views.Zusammenfassung
 
             }
 
-            if (string.Compare(redefinetx, ea.NewTextValue) != 0)
+            if (string.Compare(textOhneZeilenumbruch, ea.NewTextValue) != 0)
             {
-                model.Note = redefinetx;
+                model.Note = textOhneZeilenumbruch;
             }
 
             await new Datenbank<KontrolleKriteriumModel>().UpdateAsync(model);
         }
 
         //Wird von MessageCenter aufgerufen. Methode putzt msgcenter und callpopup wird aufgerufen.
-        public async void TranferConfirmPopUpAsync()
+        public async void TransferConfirmPopUpAsync()
         {
 			if (PopupNavigation.PopupStack.Count > 0) await Navigation.PopPopupAsync();
-            var k = ((ZusammenfassungViewModel)BindingContext).Baustellenkontrolle;
+            var kontrolle = ((ZusammenfassungViewModel)BindingContext).Baustellenkontrolle;
             MessagingCenter.Unsubscribe<ZusammenfassungViewModel>(this, "TranferConfirmPopUp");
-            if (k?.Status != null && k.Status == "IN_TRANSFER" && transferKontrolleToolbarItem != null)
+            if (kontrolle?.Status != null && kontrolle.Status == "IN_TRANSFER" && transferKontrolleToolbarItem != null)
             {
                 transferKontrolleToolbarItem.Text = TranslationModule.GetInstance().Translate("LanroRen.CancelTransfer", "Übertragung abbrechen");
                 if (Device.RuntimePlatform.Equals("Windows") || Device.RuntimePlatform.Equals("WinPhone"))
@@ -220,7 +220,7 @@ namespace LanroRen.Views.Zusammenfassung
                     transferKontrolleToolbarItem.Icon = "ic_transferCancel.png";
                 }              
             }
-            else if (k?.Status != null && k.Status == "TRANSFERRED" && transferKontrolleToolbarItem != null)
+            else if (kontrolle?.Status != null && kontrolle.Status == "TRANSFERRED" && transferKontrolleToolbarItem != null)
             {
                 transferKontrolleToolbarItem.Text = string.Empty;
                 if (Device.RuntimePlatform.Equals("Windows") || Device.RuntimePlatform.Equals("WinPhone"))
@@ -231,19 +231,19 @@ namespace LanroRen.Views.Zusammenfassung
             else
             {
 
-                var g = new PopUpModel()
+                var popUpModel = new PopUpModel()
                 {
                     Title = TranslationModule.GetInstance().Translate("Popups.transfer.Title","Kontrollbericht auch an den Auftraggeber übertragen?"),
                     Inhalt = TranslationModule.GetInstance().Translate("Popups.transfer.Inhalt", "Möchten Sie eine E-Mail an den Auftraggeber senden?"),
                 };
                 
                 const string EMBEDED_CONFIRM_POPUP = "LanroRen.Views.Popups.ConfirmPopupView.xaml";
-                await Navigation.PushPopupAsync(new ConfirmPopupView(g, EMBEDED_CONFIRM_POPUP, tranferConfirmCallBack));
+                await Navigation.PushPopupAsync(new ConfirmPopupView(popUpModel, EMBEDED_CONFIRM_POPUP, transferConfirmCallBack));
             }
         }
 
         //Callback für popup
-        private async void tranferConfirmCallBack(string answer)
+        private async void transferConfirmCallBack(string answer)
         {
             switch (answer)
             {

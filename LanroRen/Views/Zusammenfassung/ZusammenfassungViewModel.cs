@@ -321,12 +321,12 @@ namespace LanroRen.Views.Zusammenfassung
 
 				//calculate IsPositiveAspekteErwaehnen
 				IsPositiveAspekteErwaehnen = false;
-				var auftrggeberModul = new Datenbank<AuftraggeberModulesModel> ();
-				var aktuelleder = auftrggeberModul.Laden (false).Where (am => am.AuftraggeberID == kontrolle.AuftraggeberID);
+				var auftraggeberModulDB = new Datenbank<AuftraggeberModulesModel> ();
+				var auftraggeberModule = auftraggeberModulDB.Laden (false).Where (am => am.AuftraggeberID == kontrolle.AuftraggeberID);
 				var ModulPA = new Datenbank<ModulesModel> ().Laden (m => m.Name == ModulesModel.KnownModules.PositiveAspekteErwähnen, false).FirstOrDefault();
 
-				if (ModulPA != null && aktuelleder != null) {
-					foreach (var module in aktuelleder) {
+				if (ModulPA != null && auftraggeberModule != null) {
+					foreach (var module in auftraggeberModule) {
 						if (module.ModuleID == ModulPA.ID) {
 							IsPositiveAspekteErwaehnen = true;
 						}
@@ -348,9 +348,9 @@ namespace LanroRen.Views.Zusammenfassung
 							if (CrossConnectivity.Current.IsConnected) {
 								KontrolleStatus = "IN_TRANSFER";
 								OnPropertyChanged ("IstNichtUebertragen");
-								var stackNav = (Application.Current.MainPage as NavigationPage).CurrentPage as ZusammenfassungView;
+								var zusammenfassungView = (Application.Current.MainPage as NavigationPage).CurrentPage as ZusammenfassungView;
 								Helpers.CheckKontrolle.Kontrolle = kontrolle;
-                                stackNav.TranferConfirmPopUpAsync();
+                                zusammenfassungView.TransferConfirmPopUpAsync();
 							} else {
 								await Application.Current.MainPage.DisplayAlert (TranslationModule.GetInstance().Translate("LanroRen.ConnectionError", "Netzwerk nicht verbunden."), TranslationModule.GetInstance().Translate("LanroRen.ConnectionErrorDescription", "Bitte stellen sie sicher das eine aktive Internetverbindung besteht und versuchen sie es dann erneut."), TranslationModule.GetInstance().Translate ("LanroRen.OK", "OK"));
 							}
@@ -414,7 +414,7 @@ namespace LanroRen.Views.Zusammenfassung
 				string newPositiveAspekte = "";
 				var  maengelZu = TranslationModule.Trans ("LanroRen.MaengelZu", "zu");
 				var maengelZuSql = (maengelZu ?? "").Replace ("'", "''");
-				var nList = new Datenbank<KontrolleRubrikModel>().Query<Ergebniss> ("SELECT substr('"+maengelZuSql+" '||bg.Nummer||'.'||br.Nummer||'.'||substr('0000'||bk.Kennzahl,min(-3,-length(bk.Kennzahl)))||':  '||COALESCE(kk.Note,'-- keine Notiz --'),1) as Note FROM [KontrolleRubrikModel] kr INNER JOIN [KontrolleKriteriumModel] kk ON kk.KontrolleRubrikID=kr.ID INNER JOIN [BewertungsKriteriumModel] bk ON bk.ID=kk.BewertungsKriteriumID INNER JOIN [BewertungsRubrikModel] br ON br.ID=bk.BewertungsRubrikID INNER JOIN [BewertungsGruppeModel] bg ON bg.ID=br.BewertungsGruppeID WHERE kk.Note<>'' and kk.Note NOT NULL AND COALESCE(kk.MaengelFlag,0)==0 AND kr.KontrolleID=" + Baustellenkontrolle.ID);
+				var nList = new Datenbank<KontrolleRubrikModel>().Query<Ergebnis> ("SELECT substr('"+maengelZuSql+" '||bg.Nummer||'.'||br.Nummer||'.'||substr('0000'||bk.Kennzahl,min(-3,-length(bk.Kennzahl)))||':  '||COALESCE(kk.Note,'-- keine Notiz --'),1) as Note FROM [KontrolleRubrikModel] kr INNER JOIN [KontrolleKriteriumModel] kk ON kk.KontrolleRubrikID=kr.ID INNER JOIN [BewertungsKriteriumModel] bk ON bk.ID=kk.BewertungsKriteriumID INNER JOIN [BewertungsRubrikModel] br ON br.ID=bk.BewertungsRubrikID INNER JOIN [BewertungsGruppeModel] bg ON bg.ID=br.BewertungsGruppeID WHERE kk.Note<>'' and kk.Note NOT NULL AND COALESCE(kk.MaengelFlag,0)==0 AND kr.KontrolleID=" + Baustellenkontrolle.ID);
 
 				for (int i=0; i < nList.Count; i++) {
 					newPositiveAspekte += nList [i].Note + "\n\n";
@@ -428,8 +428,8 @@ namespace LanroRen.Views.Zusammenfassung
 		{
 			await Task.Run (() => {
 				try {
-					var kmx = kmList.Where (x => x.ID == kontrolleKriteriumModel.ID).FirstOrDefault ();
-					kmx.Notiz = kontrolleKriteriumModel.Note;
+					var ergebnisMangel = kmList.Where (x => x.ID == kontrolleKriteriumModel.ID).FirstOrDefault ();
+					ergebnisMangel.Notiz = kontrolleKriteriumModel.Note;
 					Device.BeginInvokeOnMainThread (() => RenewMaengelNotizen (Baustellenkontrolle, kmList, NoEinverstaendnisAV));
 				} catch (Exception) {
 				}

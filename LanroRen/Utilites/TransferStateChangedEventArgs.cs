@@ -3,7 +3,7 @@ using LanroRen.Models;
 
 namespace LanroRen.Utilites
 {
-    public class TransferSateChangedEventArgs : EventArgs
+    public class TransferStateChangedEventArgs : EventArgs
     {
 
         public double TransferStateInPersent
